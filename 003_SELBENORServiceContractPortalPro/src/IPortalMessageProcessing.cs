@@ -71,6 +71,20 @@ namespace SELBENOR.ServiceContract.PortalProcessing
 		int ProcessOneClickAppsFakturaDaten(OneClickAppsFakturaInfo fakturaInfo, string applicationData, string clientType, string messageId, string filename);
 
 		/// <summary>
+		/// Eingehende Rechnungsdaten (BuyerInvoicing)
+		/// </summary>
+		[OperationContract]
+		[FaultContract(typeof(SELBENORServiceFault))]
+		int ProcessBuyerInvoicing(OneClickAppsFakturaInfo fakturaInfo, string applicationData, string clientType, string messageId, string filename);
+
+		/// <summary>
+		/// Eingehende Fakturadaten des Druckdienstleisters
+		/// </summary>
+		[OperationContract]
+		[FaultContract(typeof(SELBENORServiceFault))]
+		int ProcessDruckdienstleisterFakturaDaten(DruckdienstleisterFakturaInfo fakturaInfo, string applicationData, string clientType, string messageId, string filename);
+
+		/// <summary>
 		/// Prueft die Verbindung zur Datenbank
 		/// </summary>
 		[OperationContract]

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using RConnect.Definitions.ResourceConnection;
-using SELBENOR.ServiceContract.PortalProcessing.DataContracts.Dto.Document;
 
 namespace SELBENOR.ApplicationServer.PortalProcessing
 {
