@@ -21,7 +21,7 @@ namespace Dorrinex.Service.MessageGateway
     /// <summary>The gateway hosted in this process (used by Program.Main and by the tests).</summary>
     public class GatewayHost : IDisposable
     {
-        private readonly ServiceHost _host;
+        private readonly List<ServiceHost> _hosts = new List<ServiceHost>();
 
         public MessageGatewayService Service { get; }
         public string BaseAddress { get; }
@@ -30,17 +30,50 @@ namespace Dorrinex.Service.MessageGateway
         {
             BaseAddress = ConfigurationManager.AppSettings["BaseAddress"] ?? "http://localhost:8730/";
             Service = new MessageGatewayService(dataFolder);
-            var binding = new BasicHttpBinding
+            try
             {
-                MaxReceivedMessageSize = int.MaxValue,
-                MaxBufferSize = int.MaxValue,
-                ReaderQuotas = XmlDictionaryReaderQuotas.Max
-            };
-            _host = new ServiceHost(Service, new Uri(BaseAddress));
-            _host.AddServiceEndpoint(typeof(IMessageGateway), binding, "MessageGateway");
-            _host.AddServiceEndpoint(typeof(IClientConfiguration), binding, "ClientConfiguration");
-            _host.AddServiceEndpoint(typeof(IMessageGatewayManagement), binding, "MessageGatewayManagement");
-            _host.Open();
+                // Mono: one host and one binding object per contract; in one host, a request to a
+                // path that has another endpoint's path as prefix goes astray ("MessageGateway",
+                // "MessageGatewayManagement"), and a shared binding leaves all but one unanswered.
+                Open<IMessageGateway>("MessageGateway");
+                Open<IClientConfiguration>("ClientConfiguration");
+                Open<IMessageGatewayManagement>("MessageGatewayManagement");
+
+                // On Mono an endpoint answers its first request only after a few seconds: call
+                // each once, so that the gateway is ready when Start returns.
+                Call<IMessageGateway>("MessageGateway", c => c.IsAlive());
+                Call<IClientConfiguration>("ClientConfiguration", c => c.GetConfigurations());
+                Call<IMessageGatewayManagement>("MessageGatewayManagement", c => c.AreWorkerServicesEnabled());
+            }
+            catch
+            {
+                _hosts.ForEach(h => h.Abort());
+                throw;
+            }
+        }
+
+        private static BasicHttpBinding Binding() => new BasicHttpBinding
+        {
+            MaxReceivedMessageSize = int.MaxValue,
+            MaxBufferSize = int.MaxValue,
+            ReaderQuotas = XmlDictionaryReaderQuotas.Max
+        };
+
+        private Uri Address(string path) => new Uri(new Uri(BaseAddress), path);
+
+        private void Open<T>(string path)
+        {
+            var host = new ServiceHost(Service, Address(path));
+            _hosts.Add(host);
+            host.AddServiceEndpoint(typeof(T), Binding(), "");
+            host.Open();
+        }
+
+        private void Call<T>(string path, Action<T> call)
+        {
+            var factory = new ChannelFactory<T>(Binding(), new EndpointAddress(Address(path)));
+            call(factory.CreateChannel());
+            factory.Close();
         }
 
         /// <summary>Reads the store under <paramref name="dataFolder"/>/LMQ and opens the endpoints.</summary>
@@ -48,17 +81,20 @@ namespace Dorrinex.Service.MessageGateway
 
         public void Stop()
         {
-            if (_host.State == CommunicationState.Opened)
-                _host.Close();
-            else
-                _host.Abort();
+            foreach (var host in _hosts)
+            {
+                if (host.State == CommunicationState.Opened)
+                    host.Close();
+                else
+                    host.Abort();
+            }
         }
 
         public void Dispose() => Stop();
     }
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple,
-        IncludeExceptionDetailInFaults = true)]
+        IncludeExceptionDetailInFaults = true, UseSynchronizationContext = false)]
     public class MessageGatewayService : IMessageGateway, IClientConfiguration, IMessageGatewayManagement
     {
         private static readonly string[] QueueBases = { "In", "ImmediateIn", "FailedIn", "Out", "ImmediateOut", "FailedOut" };
