@@ -21,13 +21,13 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
         /// </summary>
         private static Dictionary<string, CPMSyncMetadaten.OptionFlags> _mpMessageSubTypes = new Dictionary<string, CPMSyncMetadaten.OptionFlags>
         {
-            {"CpmSyncRequest", CPMSyncMetadaten.OptionFlags.Sync},
-            {"CpmVersionChangeRequest", CPMSyncMetadaten.OptionFlags.VersionChange},
-            {"cpm.response.error", CPMSyncMetadaten.OptionFlags.ErrorFlags},
-            {"cpm.response.licenseschangeevent", CPMSyncMetadaten.OptionFlags.LicenseChange},
-            {"selbenor.directory.licenses.changeevent", CPMSyncMetadaten.OptionFlags.LicenseChange},
-            {"selbenor.directory.licenses.stateevent", CPMSyncMetadaten.OptionFlags.LicenseStatus},
-            {"AntiMoneyLaunderingDataForClientRequest", CPMSyncMetadaten.OptionFlags.Moneylaundering}
+            {"CpmSyncRequest", CPMSyncMetadaten.OptionFlags.STANDARD},
+            {"CpmVersionChangeRequest", CPMSyncMetadaten.OptionFlags.VERSIONCHANGE},
+            {"cpm.response.error", CPMSyncMetadaten.OptionFlags.ERROR_RESPONSE},
+            {"cpm.response.licenseschangeevent", CPMSyncMetadaten.OptionFlags.LICENSE_CHANGE_EVENT},
+            {"selbenor.directory.licenses.changeevent", CPMSyncMetadaten.OptionFlags.LICENSE_CHANGE_EVENT},
+            {"selbenor.directory.licenses.stateevent", CPMSyncMetadaten.OptionFlags.LICENSE_STATE_EVENT},
+            {"AntiMoneyLaunderingDataForClientRequest", CPMSyncMetadaten.OptionFlags.ANTI_MONEY_DATA_REQUEST}
         };
 
         public bool AreYou(string messageType)
@@ -65,12 +65,12 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
             var filename = Path.GetTempFileName();
             // Only Sync and VersionChange payloads are zipped. All other flags are stored as raw
             // bytes.
-            if (metadaten.Options != CPMSyncMetadaten.OptionFlags.ErrorFlags &&
-                metadaten.Options != CPMSyncMetadaten.OptionFlags.LicenseChange &&
-                metadaten.Options != CPMSyncMetadaten.OptionFlags.LicenseStatus &&
-                metadaten.Options != CPMSyncMetadaten.OptionFlags.Moneylaundering)
+            if (metadaten.Options != CPMSyncMetadaten.OptionFlags.ERROR_RESPONSE &&
+                metadaten.Options != CPMSyncMetadaten.OptionFlags.LICENSE_CHANGE_EVENT &&
+                metadaten.Options != CPMSyncMetadaten.OptionFlags.LICENSE_STATE_EVENT &&
+                metadaten.Options != CPMSyncMetadaten.OptionFlags.ANTI_MONEY_DATA_REQUEST)
             {
-                using (var zip = ZipFile.Read(message.Content))
+                using (var zip = ZipFile.Read(new MemoryStream(message.Content)))
                 {
                     foreach (var entry in zip)
                     {

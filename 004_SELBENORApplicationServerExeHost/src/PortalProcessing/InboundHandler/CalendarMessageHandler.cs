@@ -52,7 +52,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                     // throws and ends the whole loop through the outer catch.
                     if (messageAppointment.operation.ToLower() == "create")
                     {
-                        cop = PortalTerminOperation.Create;
+                        cop = PortalTerminOperation.Insert;
                     }
                     else if (messageAppointment.operation.ToLower() == "update")
                     {
@@ -81,7 +81,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                                 Beschreibung = messageAppointment.description,
                                 Betreff = messageAppointment.subject,
                                 Id = messageAppointment.id,
-                                NetworkMemberId = string.IsNullOrEmpty(messageAppointment.memberId) ? (Guid?)null : Guid.Parse(messageAppointment.memberId),
+                                NetworkMemberId = string.IsNullOrEmpty(messageAppointment.memberId) ? Guid.Empty : Guid.Parse(messageAppointment.memberId),
                                 Ort = messageAppointment.location
                             };
 

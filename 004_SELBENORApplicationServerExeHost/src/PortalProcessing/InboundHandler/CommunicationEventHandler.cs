@@ -24,7 +24,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
             {
                 // This method has no catch, so zip errors and processing exceptions propagate to
                 // the caller.
-                using (var zip = ZipFile.Read(message.Content))
+                using (var zip = ZipFile.Read(new MemoryStream(message.Content)))
                 {
                     foreach (var entry in zip)
                     {

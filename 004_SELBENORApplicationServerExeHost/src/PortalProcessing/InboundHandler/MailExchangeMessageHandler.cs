@@ -154,7 +154,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
             var fileDict = new Dictionary<string, Stream>();
 
             // der Content ist eine Zip-Datei, aus der alle Entries in einen Dictionary-Eintrag gewandelt werden
-            using (var zipMessageFile = ZipFile.Read(content))
+            using (var zipMessageFile = ZipFile.Read(new MemoryStream(content)))
             {
                 foreach (var ze in zipMessageFile)
                 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SELBENOR.ApplicationServer.ExeHost.Internals;
 
 namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
 {

@@ -1,5 +1,4 @@
 using Dorrinex.Service.MessageGateway.LegacyClient;
-using SELBENOR.ApplicationServer.ExeHost.Internals;
 
 namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
 {

@@ -3,7 +3,6 @@ using Dorrinex.Configuration;
 using Dorrinex.Framework.Base;
 using Dorrinex.Service.MessageGateway.LegacyClient;
 using Dorrinex.ServiceFoundation.IO;
-using SELBENOR.ApplicationServer.ExeHost.Internals;
 using SELBENOR.ServiceContract.PortalProcessing;
 
 namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler

@@ -108,7 +108,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler.Int
         /// File-based variant for large reassembled messages; the same stream is reused by the
         /// fallback, so each reader first seeks to its own start.
         /// </summary>
-        public static DataSet UnzipStreamed(string contentFilePath)
+        public static DataSet UnzipStreamed(this string contentFilePath)
         {
             Stream fileStream = File.Open(contentFilePath, FileMode.Open, FileAccess.Read);
             try
