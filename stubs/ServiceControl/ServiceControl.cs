@@ -11,9 +11,10 @@ namespace ServiceControl
     [ServiceContract]
     public interface IServiceControl
     {
-        /// <summary>POST …/execute/{action}: hands the action to the host.</summary>
+        /// <summary>GET …/execute/{action}: hands the action to the host (a GET, since Mono's WCF ends the
+        /// process on a POST whose body it cannot read).</summary>
         [OperationContract]
-        [WebInvoke(Method = "POST", UriTemplate = "execute/{action}", ResponseFormat = WebMessageFormat.Json)]
+        [WebGet(UriTemplate = "execute/{action}", ResponseFormat = WebMessageFormat.Json)]
         ExecuteActionResult Execute(string action);
     }
 
