@@ -147,7 +147,7 @@ namespace SELBENOR.ApplicationServer.PortalProcessing
                     using (var stream = File.Create(Path.Combine(folder, "metadata.xml")))
                         new DataContractSerializer(metadata.GetType()).WriteObject(stream, metadata);
                 }
-                if (!string.IsNullOrEmpty(filename))
+                if (!string.IsNullOrEmpty(filename) && File.Exists(filename)) // a handler may name a file for the processor to write
                     File.Copy(filename, Path.Combine(folder, Path.GetFileName(filename)), true);
 
                 Traces.Default.Trace(TraceEventType.Information, TraceMessage.Build(operation,

@@ -29,6 +29,16 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
 
         public void HandleMessage(LMGMessage message, string queueName, Dorrinex.Service.MessageGateway.LegacyClient.LMGClientConfiguration clientConfiguration)
         {
+            // The queue worker hands over a content file only for large messages; a small one is written to a temp file first.
+            if (string.IsNullOrEmpty(message.ContentFilePath))
+            {
+                string contentFilePath = "";
+                if (!MessageHandlerTools.WriteTempFile(message, ref contentFilePath)) return;
+                message.ContentFilePath = contentFilePath;
+                try { HandleMessage(message, queueName, clientConfiguration); }
+                finally { MessageHandlerTools.DeleteTempFile(contentFilePath); message.ContentFilePath = null; }
+                return;
+            }
             BelegstapelMetadaten metadaten = null;
             try
             {
