@@ -129,7 +129,7 @@ namespace SELBENOR.ApplicationServer.PortalProcessing
         }
 
         /// <summary>
-        /// Writes the metadata (if any) and a copy of the file (if named) to &lt;store&gt;\&lt;operation&gt;\&lt;messageId&gt;\.
+        /// Writes the metadata (if any) and a copy of the file (if named and present) to &lt;store&gt;\&lt;operation&gt;\&lt;messageId&gt;\.
         /// A failure reaches the caller as a SELBENORServiceFault.
         /// </summary>
         private int Store(object metadata, string applicationData, string clientType, string messageId, string filename,

@@ -8,7 +8,7 @@ using SELBENOR.ServiceContract.PortalProcessing;
 namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
 {
     /// <summary>
-    /// Handles document stacks. The stack content stays at ContentFilePath and is handed on
+    /// Handles document stacks. The stack content stays at ContentFilePath (a small message is first written to a temp file) and is handed on
     /// directly, with no temp copy.
     /// </summary>
     class DocumentManagementHandler : IMessageHandlerInbound
