@@ -107,7 +107,7 @@ namespace Backend.Tests
         }
 
         /// <summary>The program as a user starts it: mono, MONO_IOMAP=all, in its folder, input kept open.</summary>
-        static Process Start(params string[] args)
+        internal static Process Start(params string[] args)
         {
             var info = new ProcessStartInfo("mono", "SELBENOR.ApplicationServer.ExeHost.exe " +
                                                     string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")))

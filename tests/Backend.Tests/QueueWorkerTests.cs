@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Dorrinex.Service.MessageGateway.Contract;
 using SELBENOR.ApplicationServer.ExeHost;
@@ -147,19 +148,31 @@ namespace Backend.Tests
             _ctx.Gateway.Host.Service.DeleteMessage(_ctx.Queue("In"), description.MessageId);
         }
 
-        [Theory]
-        [InlineData("Db", InitializationResultType.Successfull)]
-        [InlineData("Missing", InitializationResultType.Failed)]
-        public void InitializationChecksNeedTheClientsDataFolder(string db, InitializationResultType expected)
+        [Fact]
+        public void InitializationChecksPassForTheConfiguredClient()
         {
-            var client = GatewayFixture.Client(_ctx.DataRoot + "|" + db);
-            _ctx.Gateway.WriteDataset(new[] { _ctx.Client, client });
-            _ctx.Gateway.Host.Service.Restart();
-            var worker = new InitializationWorker(client.Id1.ToString());
+            var worker = new InitializationWorker(_ctx.Client.Id1.ToString());
 
             worker.WorkerOnDoWork(null, null);
 
-            Assert.Equal(expected, worker.Result);
+            Assert.Equal(InitializationResultType.Successfull, worker.Result);
+        }
+
+        [Fact]
+        public void ProgramEndsWithExitCode70WhenTheClientsDataFolderIsMissing()
+        {
+            var client = GatewayFixture.Client(_ctx.DataRoot + "|Missing");
+            _ctx.Gateway.WriteDataset(new[] { _ctx.Client, client });
+            _ctx.Gateway.Host.Service.Restart();
+            var description = _ctx.Gateway.PutMessage(GatewayFixture.QueueName(client, "In"), Message("generic", out var content), content);
+
+            using (var server = ApplicationServerTests.Start("/id:" + client.Id1, "/sdnport:8744"))
+            {
+                Task.Run(() => server.StandardOutput.ReadToEnd());
+                Assert.True(server.WaitForExit(120000));
+                Assert.Equal(70, server.ExitCode);
+            }
+            Assert.Contains(_ctx.Gateway.QueueFiles(GatewayFixture.QueueName(client, "In")), f => f == description.MessageId + ".xml");
         }
 
         [Fact]
