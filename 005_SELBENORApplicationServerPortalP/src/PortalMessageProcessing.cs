@@ -129,7 +129,7 @@ namespace SELBENOR.ApplicationServer.PortalProcessing
         }
 
         /// <summary>
-        /// Writes the metadata (if any) and a copy of the file (if named) to &lt;store&gt;\&lt;operation&gt;\&lt;messageId&gt;\.
+        /// Writes the metadata (if any) and a copy of the file (if named and present) to &lt;store&gt;\&lt;operation&gt;\&lt;messageId&gt;\.
         /// A failure reaches the caller as a SELBENORServiceFault.
         /// </summary>
         private int Store(object metadata, string applicationData, string clientType, string messageId, string filename,
@@ -147,7 +147,7 @@ namespace SELBENOR.ApplicationServer.PortalProcessing
                     using (var stream = File.Create(Path.Combine(folder, "metadata.xml")))
                         new DataContractSerializer(metadata.GetType()).WriteObject(stream, metadata);
                 }
-                if (!string.IsNullOrEmpty(filename))
+                if (!string.IsNullOrEmpty(filename) && File.Exists(filename)) // a handler may name a file for the processor to write
                     File.Copy(filename, Path.Combine(folder, Path.GetFileName(filename)), true);
 
                 Traces.Default.Trace(TraceEventType.Information, TraceMessage.Build(operation,
