@@ -63,7 +63,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
         public static List<ClientConfig> Create()
         {
             List<ClientConfig> list = new List<ClientConfig>();
-            if (Properties.Settings.Default.DeveloperMode)
+            if (LMGMonitoring.Properties.Settings.Default.DeveloperMode)
             {
                 return list;
             }

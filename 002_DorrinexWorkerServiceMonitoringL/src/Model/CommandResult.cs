@@ -7,6 +7,13 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
     /// </summary>
     public class CommandResult
     {
+        public enum ResultCodes
+        {
+            Success = 0,
+            CommandNotFound = 1,
+            CommandFailed = 2,
+        }
+
         public Guid CommandId { get; set; }
 
         public int ResultCode { get; set; }

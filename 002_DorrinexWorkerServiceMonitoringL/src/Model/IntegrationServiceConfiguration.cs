@@ -18,6 +18,8 @@ using System.Text;
 
 namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
 {
+    using Settings = Dorrinex.WorkerService.Monitoring.LMGMonitoring.Properties.Settings;
+
     [DataContract()]
     public class IntegrationServiceConfiguration : IEquatable<IntegrationServiceConfiguration>, IValidatableObject
     {

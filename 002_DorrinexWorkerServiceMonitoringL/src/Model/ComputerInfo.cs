@@ -1,0 +1,44 @@
+namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
+{
+    using System;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// The machine the plug-in runs on, as sent with the status report.
+    /// </summary>
+    [DataContract]
+    public class ComputerInfo
+    {
+        public static ComputerInfo Create()
+        {
+            return new ComputerInfo
+            {
+                MachineName = Environment.MachineName,
+                DomainName = Environment.UserDomainName,
+                UserName = Environment.UserName,
+                OSVersion = Environment.OSVersion.ToString(),
+                ProcessorCount = Environment.ProcessorCount,
+            };
+        }
+
+        [DataMember(Name = "MachineName", EmitDefaultValue = false)]
+        public string MachineName { get; set; }
+
+        [DataMember(Name = "DomainName", EmitDefaultValue = false)]
+        public string DomainName { get; set; }
+
+        [DataMember(Name = "UserName", EmitDefaultValue = false)]
+        public string UserName { get; set; }
+
+        [DataMember(Name = "OSVersion", EmitDefaultValue = false)]
+        public string OSVersion { get; set; }
+
+        [DataMember(Name = "ProcessorCount", EmitDefaultValue = false)]
+        public int ProcessorCount { get; set; }
+
+        public override string ToString()
+        {
+            return $"MachineName={MachineName}, DomainName={DomainName}, UserName={UserName}, OSVersion={OSVersion}, ProcessorCount={ProcessorCount}";
+        }
+    }
+}
