@@ -4,6 +4,7 @@
 // "QueueThreadStarter.Arguments", registers the instance id, sets the scheduler paths, starts the
 // plug-in, and stops it when Enter is pressed.
 using System;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using Dorrinex.ServiceFoundation.ComponentModel.Composition;
 using Dorrinex.ServiceFoundation.LegacyApplicationHelper;
