@@ -28,7 +28,7 @@ namespace Backend.Tests
     {
         public readonly ClientConfiguration Client = GatewayFixture.Client();
         public readonly GatewayFixture Gateway;
-        public readonly MonitoringServer Monitoring;
+        public MonitoringServer Monitoring;
         public readonly string Root = Path.Combine(Path.GetTempPath(), "lmgmon-" + Guid.NewGuid().ToString("N"));
         public string HostFolder => Path.Combine(Root, "host");
         public string MonitoringFolder => Path.Combine(Root, "monitoring");
@@ -40,8 +40,21 @@ namespace Backend.Tests
         public MonitoringPluginFixture()
         {
             Gateway = new GatewayFixture(Client);
-            Monitoring = new MonitoringServer("http://localhost:8731/", MonitoringFolder);
-            Monitoring.Start();
+            // Another run on this machine may hold the port for a while: wait for it.
+            for (int tries = 0; ; tries++)
+            {
+                Monitoring = new MonitoringServer("http://localhost:8731/", MonitoringFolder);
+                try
+                {
+                    Monitoring.Start();
+                    break;
+                }
+                catch (Exception e) when (tries < 60 && (e is System.Net.Sockets.SocketException || e is System.Net.HttpListenerException))
+                {
+                    Monitoring.Dispose();
+                    Thread.Sleep(1000);
+                }
+            }
 
             string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
             Copy(Path.Combine(repo, "examples", "WorkerServiceHost", "bin", "Debug"), HostFolder);
