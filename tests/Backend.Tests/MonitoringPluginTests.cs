@@ -383,7 +383,7 @@ namespace Backend.Tests
             var status = (IntegrationServiceConfiguration)Activator.CreateInstance(typeof(IntegrationServiceConfiguration), true);
             var enabled = (bool?)typeof(IntegrationServiceConfiguration).GetMethod("AreWorkerServicesEnabled", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(status, null);
 
-            var config = Assert.Single(configs.Where(c => c.QueueId == _f.Client.QueueId));
+            var config = Assert.Single(configs, c => c.QueueId == _f.Client.QueueId);
             Assert.Equal(ClientConfig.ClientTypeEnum.DORRINEX, config.ClientType);
             Assert.Equal(1, queues.Single(q => q.Name == GatewayFixture.QueueName(_f.Client, "Out")).MessageCount);
             Assert.Equal(6, queues.Count(q => q.Name.StartsWith(_f.Client.QueueId.ToString())));
