@@ -164,7 +164,7 @@ namespace Dorrinex.Business.Portal.LmgImportExport
 
             if (!failed.Contains(DatasetFile))
             {
-                new LmgBo(this.LoadedAppConfigFile).CallManagement(m => { m.Restart(); return true; });
+                this.CallManagement(m => { m.Restart(); return true; });
             }
 
             if (failed.Any())
