@@ -75,7 +75,7 @@ namespace Backend.Tests
                 Assert.Equal(!disableWorkerServices, bo.AreWorkerServicesEnabled());
                 using (var archive = ZipFile.Read(zip))
                 {
-                    Assert.Equal(new[] { "app.config", "LocalGatewayDataset.xml" }, archive.EntryFileNames.OrderBy(n => n, StringComparer.Ordinal));
+                    Assert.Equal(new[] { "LocalGatewayDataset.xml", "app.config" }, archive.EntryFileNames.OrderBy(n => n, StringComparer.Ordinal));
                 }
 
                 // Other settings in the meantime: another client, another .config.
