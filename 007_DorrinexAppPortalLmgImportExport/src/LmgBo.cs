@@ -8,6 +8,7 @@ namespace Dorrinex.Business.Portal.LmgImportExport
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using System.ServiceModel.Configuration;
+    using System.Threading;
     using System.Xml.Linq;
 
     using Dorrinex.Service.MessageGateway.Contract;
@@ -195,6 +196,10 @@ namespace Dorrinex.Business.Portal.LmgImportExport
             var binding = (Binding)Activator.CreateInstance(bindings.BindingType);
             bindings.ConfiguredBindings.FirstOrDefault(b => b.Name == endpoint.BindingConfiguration)?.ApplyConfiguration(binding);
 
+            // Mono's WCF client completes a call through the caller's synchronization context at
+            // times; on a WinForms thread, blocked in the call, that never comes: call without it.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             var factory = new ChannelFactory<TChannel>(binding, new EndpointAddress(endpoint.Address));
             var channel = factory.CreateChannel();
             try
@@ -209,6 +214,10 @@ namespace Dorrinex.Business.Portal.LmgImportExport
                 ((IClientChannel)channel).Abort();
                 factory.Abort();
                 throw;
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
             }
         }
 

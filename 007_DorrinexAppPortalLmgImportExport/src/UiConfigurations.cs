@@ -17,10 +17,22 @@ namespace Dorrinex.App.Portal.LmgImportExport
                 ReadOnly = true,
                 AllowUserToAddRows = false,
                 AllowUserToDeleteRows = false,
-                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells,
-                DataSource = bo.GetClientConfigurations()
+                AutoGenerateColumns = false,
+                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells
             };
+            AddColumn(grid, "Id1", "Organisation");
+            AddColumn(grid, "Id2", "Kanzlei");
+            AddColumn(grid, "QueueId", "Queue");
+            AddColumn(grid, "ClientType", "Hauptsystem");
+            AddColumn(grid, "Url", "Url");
+            AddColumn(grid, "ApplicationData", "Anwendungsdaten");
+            grid.DataSource = bo.GetClientConfigurations();
             this.Controls.Add(grid);
+        }
+
+        private static void AddColumn(DataGridView grid, string property, string header)
+        {
+            grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = property, HeaderText = header });
         }
     }
 }

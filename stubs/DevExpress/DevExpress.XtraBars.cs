@@ -116,7 +116,7 @@ namespace DevExpress.XtraBars
 
         internal ToolStrip CreateStrip()
         {
-            var strip = new ToolStrip { Dock = System.Windows.Forms.DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden, Text = this.Text };
+            var strip = new ToolStrip { Dock = System.Windows.Forms.DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden, ShowItemToolTips = false, Text = this.Text };
             foreach (var link in this.LinksPersistInfo)
             {
                 strip.Items.Add(link.Item.CreateLink(false));
