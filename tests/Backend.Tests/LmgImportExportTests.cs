@@ -41,6 +41,32 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void UiMain_VariablesPage_WritesAChangedMainSystemToTheGatewayAndRaisesOnMainSystemChanged()
+        {
+            var client = GatewayFixture.Client("/data|Mandanten");
+            using (var gateway = new GatewayFixture(client))
+            using (var form = new Form())
+            {
+                ConfigValues.SetSchedulerPaths(null, gateway.DataFolder);
+                var bo = new LmgBo(CopyClientConfig(true));
+                var ui = new UiMain(bo) { Dock = DockStyle.Fill };
+                MainSystemChangedEventArgs raised = null;
+                ui.OnMainSystemChanged += (s, e) => raised = e;
+                form.Controls.Add(ui);
+                form.Show();
+
+                Items(ui).Single(i => i.Text == "&Variablen").PerformClick();
+                var grid = Find<DataGridView>(ui).Single();
+                grid.Rows[0].Cells["ClientType"].Value = "Akte";
+                Find<Button>(ui).Single(b => b.Text == "Übernehmen").PerformClick();
+
+                Assert.Equal(client.QueueId, raised?.QueueId);
+                Assert.Equal("Akte", raised.ClientType);
+                Assert.Equal("Akte", bo.GetClientConfigurations().Single().ClientType);
+            }
+        }
+
+        [Fact]
         public void EnableAndDisableWorkerServices_SwitchTheGatewaysFlag()
         {
             using (var gateway = new GatewayFixture(GatewayFixture.Client()))
