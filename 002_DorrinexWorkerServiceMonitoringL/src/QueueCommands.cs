@@ -12,6 +12,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
         private bool _hasErrors = false;
         public string RemoveMessages(string queueName, string fromCreationDate, string toCreationDate, string messageTypes)
         {
+            _hasErrors = false;
             string result = "-0";
 
             if (string.IsNullOrEmpty(queueName))

@@ -14,7 +14,7 @@ namespace SELBENOR.ApplicationServer.PortalProcessing
     /// <summary>
     /// Stores what the inbound handlers hand over in the client's data folder (resolved from
     /// applicationData): each call writes &lt;store&gt;\&lt;operation&gt;\&lt;messageId&gt;\ with the metadata as
-    /// DataContract XML (metadata.xml) and a copy of the given file, and returns 0.
+    /// DataContract XML (metadata.xml, then metadata.2.xml, … for further calls) and a copy of the given file, and returns 0.
     /// </summary>
     public class PortalMessageProcessing : IPortalMessageProcessing
     {
@@ -144,7 +144,10 @@ namespace SELBENOR.ApplicationServer.PortalProcessing
                 Directory.CreateDirectory(folder);
                 if (metadata != null)
                 {
-                    using (var stream = File.Create(Path.Combine(folder, "metadata.xml")))
+                    var metadataFile = Path.Combine(folder, "metadata.xml");
+                    for (int call = 2; File.Exists(metadataFile); call++) // a further call of the operation for this message
+                        metadataFile = Path.Combine(folder, $"metadata.{call}.xml");
+                    using (var stream = File.Create(metadataFile))
                         new DataContractSerializer(metadata.GetType()).WriteObject(stream, metadata);
                 }
                 if (!string.IsNullOrEmpty(filename) && File.Exists(filename)) // a handler may name a file for the processor to write

@@ -296,8 +296,8 @@ namespace Dorrinex.App.Portal.LmgImportExport
                         this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
                         this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
                     } else {
-                        this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
-                        this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
+                        this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
+                        this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
                     }
                 } catch (Exception ex) {
                     ex.ShowMessageBox();
@@ -323,8 +323,8 @@ namespace Dorrinex.App.Portal.LmgImportExport
                         this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
                         this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
                     } else {
-                        this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
-                        this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
+                        this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
+                        this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
                     }
                 } catch (Exception ex) {
                     ex.ShowMessageBox();

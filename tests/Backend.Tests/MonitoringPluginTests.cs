@@ -318,8 +318,10 @@ namespace Backend.Tests
             var otherType = _f.Gateway.PutMessage(queue, new MessageDescription { MessageType = "other", CreationDate = new DateTime(2026, 3, 1) }, new byte[1]);
             var tooOld = _f.Gateway.PutMessage(queue, new MessageDescription { MessageType = "payment", CreationDate = new DateTime(2025, 3, 1) }, new byte[1]);
 
+            var failed = _f.Run("QueueCommands.RemoveMessages", "NoSuchQueue", "2026-01-01", "", "payment,x");
             var result = _f.Run("QueueCommands.RemoveMessages", "FailedIn", "2026-01-01", "", "payment,x");
 
+            Assert.Equal("-0", MonitoringPluginFixture.Result(failed));
             Assert.Equal("1", MonitoringPluginFixture.Result(result));
             var left = _f.Gateway.QueueFiles(queue);
             Assert.DoesNotContain(match.MessageId + ".xml", left);
@@ -376,18 +378,25 @@ namespace Backend.Tests
         public void OutsideDeveloperModeTheStatusCarriesTheGatewaysConfigurationsQueuesAndState()
         {
             _f.Gateway.PutMessage(GatewayFixture.QueueName(_f.Client, "Out"), new MessageDescription { MessageType = "t" }, new byte[1]);
+            bool developerMode = PluginSettings.Default.DeveloperMode;
             PluginSettings.Default.DeveloperMode = false;
+            try
+            {
+                var configs = ClientConfig.Create();
+                var queues = Queue.Create(configs);
+                var status = (IntegrationServiceConfiguration)Activator.CreateInstance(typeof(IntegrationServiceConfiguration), true);
+                var enabled = (bool?)typeof(IntegrationServiceConfiguration).GetMethod("AreWorkerServicesEnabled", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(status, null);
 
-            var configs = ClientConfig.Create();
-            var queues = Queue.Create(configs);
-            var status = (IntegrationServiceConfiguration)Activator.CreateInstance(typeof(IntegrationServiceConfiguration), true);
-            var enabled = (bool?)typeof(IntegrationServiceConfiguration).GetMethod("AreWorkerServicesEnabled", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(status, null);
-
-            var config = Assert.Single(configs, c => c.QueueId == _f.Client.QueueId);
-            Assert.Equal(ClientConfig.ClientTypeEnum.DORRINEX, config.ClientType);
-            Assert.Equal(1, queues.Single(q => q.Name == GatewayFixture.QueueName(_f.Client, "Out")).MessageCount);
-            Assert.Equal(6, queues.Count(q => q.Name.StartsWith(_f.Client.QueueId.ToString())));
-            Assert.True(enabled);
+                var config = Assert.Single(configs, c => c.QueueId == _f.Client.QueueId);
+                Assert.Equal(ClientConfig.ClientTypeEnum.DORRINEX, config.ClientType);
+                Assert.Equal(1, queues.Single(q => q.Name == GatewayFixture.QueueName(_f.Client, "Out")).MessageCount);
+                Assert.Equal(6, queues.Count(q => q.Name.StartsWith(_f.Client.QueueId.ToString())));
+                Assert.True(enabled);
+            }
+            finally
+            {
+                PluginSettings.Default.DeveloperMode = developerMode;
+            }
         }
     }
 }

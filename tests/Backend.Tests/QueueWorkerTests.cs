@@ -98,6 +98,13 @@ namespace Backend.Tests
 
             var stored = Path.Combine(_ctx.Store, operation, description.MessageId);
             Assert.True(Directory.Exists(stored), stored);
+            if (messageType == "Calendar") // one call per appointment, each one kept
+            {
+                var metadata = Directory.GetFiles(stored, "metadata*.xml").Select(File.ReadAllText).ToArray();
+                Assert.Equal(2, metadata.Length);
+                Assert.Contains(metadata, m => m.Contains(">a1<"));
+                Assert.Contains(metadata, m => m.Contains(">a2<"));
+            }
             Assert.DoesNotContain(_ctx.Gateway.QueueFiles(_ctx.Queue("In")), f => f.StartsWith(description.MessageId));
             Assert.Contains(Log(description, LogVerbosity.Status), e => e.Status == MessageStatus.Successfull);
         }
@@ -236,7 +243,7 @@ namespace Backend.Tests
                     d.UserDataXml = $"<userdata><id>{Guid.NewGuid()}</id><subject>Betreff</subject><createdon>2026-03-01</createdon></userdata>";
                     break;
                 case "Calendar":
-                    content = Xml(new Calendar { appointment = new[] { new CalendarAppointment { operation = "Create", id = "a1", memberId = Org, subject = "Termin" } } });
+                    content = Xml(new Calendar { appointment = new[] { "a1", "a2" }.Select(id => new CalendarAppointment { operation = "Create", id = id, memberId = Org, subject = "Termin" }).ToArray() });
                     break;
                 case "MailExchange":
                     var member = new memberInfo { id = Org, organizationId = Org };

@@ -14,8 +14,6 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
             return new ComputerInfo
             {
                 MachineName = Environment.MachineName,
-                DomainName = Environment.UserDomainName,
-                UserName = Environment.UserName,
                 OSVersion = Environment.OSVersion.ToString(),
                 ProcessorCount = Environment.ProcessorCount,
             };
@@ -23,12 +21,6 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
 
         [DataMember(Name = "MachineName", EmitDefaultValue = false)]
         public string MachineName { get; set; }
-
-        [DataMember(Name = "DomainName", EmitDefaultValue = false)]
-        public string DomainName { get; set; }
-
-        [DataMember(Name = "UserName", EmitDefaultValue = false)]
-        public string UserName { get; set; }
 
         [DataMember(Name = "OSVersion", EmitDefaultValue = false)]
         public string OSVersion { get; set; }
@@ -38,7 +30,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
 
         public override string ToString()
         {
-            return $"MachineName={MachineName}, DomainName={DomainName}, UserName={UserName}, OSVersion={OSVersion}, ProcessorCount={ProcessorCount}";
+            return $"MachineName={MachineName}, OSVersion={OSVersion}, ProcessorCount={ProcessorCount}";
         }
     }
 }

@@ -8,8 +8,8 @@ using SELBENOR.ServiceContract.PortalProcessing;
 namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
 {
     /// <summary>
-    /// Handles document stacks. The stack content stays at ContentFilePath (a small message is first written to a temp file) and is handed on
-    /// directly, with no temp copy.
+    /// Handles document stacks. A large stack's content stays at ContentFilePath and is handed on
+    /// directly, with no temp copy; a small one's content is first written to a temp file.
     /// </summary>
     class DocumentManagementHandler : IMessageHandlerInbound
     {
@@ -35,8 +35,15 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                 string contentFilePath = "";
                 if (!MessageHandlerTools.WriteTempFile(message, ref contentFilePath)) return;
                 message.ContentFilePath = contentFilePath;
-                try { HandleMessage(message, queueName, clientConfiguration); }
-                finally { MessageHandlerTools.DeleteTempFile(contentFilePath); message.ContentFilePath = null; }
+                try
+                {
+                    HandleMessage(message, queueName, clientConfiguration);
+                }
+                finally
+                {
+                    MessageHandlerTools.DeleteTempFile(contentFilePath);
+                    message.ContentFilePath = null;
+                }
                 return;
             }
             BelegstapelMetadaten metadaten = null;
