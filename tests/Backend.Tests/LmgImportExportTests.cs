@@ -67,6 +67,31 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void UiMain_DisableConfirmedWhenAlreadyDisabled_OffersEnable()
+        {
+            using (var gateway = new GatewayFixture())
+            using (var form = new Form())
+            using (var answer = new Timer { Interval = 200 })
+            {
+                gateway.WriteDataset(new ClientConfiguration[0], true);
+                ConfigValues.SetSchedulerPaths(null, gateway.DataFolder);
+                var bo = new LmgBo(CopyClientConfig(true));
+                var ui = new UiMain(bo);
+                form.Controls.Add(ui);
+                form.Show();
+                bo.DisableWorkerServices(); // as an export for a server move does
+                answer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != form).ToList().ForEach(f => f.DialogResult = DialogResult.Yes);
+                answer.Start();
+
+                var items = Items(ui);
+                items.Single(i => i.Text == "Workerservices deaktivieren").PerformClick();
+
+                Assert.False(items.Single(i => i.Text == "Workerservices deaktivieren").Available);
+                Assert.True(items.Single(i => i.Text == "Workerservices aktivieren").Available);
+            }
+        }
+
+        [Fact]
         public void EnableAndDisableWorkerServices_SwitchTheGatewaysFlag()
         {
             using (var gateway = new GatewayFixture(GatewayFixture.Client()))

@@ -318,11 +318,17 @@ namespace Backend.Tests
             var otherType = _f.Gateway.PutMessage(queue, new MessageDescription { MessageType = "other", CreationDate = new DateTime(2026, 3, 1) }, new byte[1]);
             var tooOld = _f.Gateway.PutMessage(queue, new MessageDescription { MessageType = "payment", CreationDate = new DateTime(2025, 3, 1) }, new byte[1]);
 
-            var failed = _f.Run("QueueCommands.RemoveMessages", "NoSuchQueue", "2026-01-01", "", "payment,x");
-            var result = _f.Run("QueueCommands.RemoveMessages", "FailedIn", "2026-01-01", "", "payment,x");
+            // Both go out in one batch, so one QueueCommands runs the failing call, then the correct one.
+            var ids = new[] { Guid.NewGuid(), Guid.NewGuid() };
+            string[] queueNames = { "NoSuchQueue", "FailedIn" };
+            for (int i = 0; i < 2; i++)
+                File.WriteAllText(Path.Combine(_f.MonitoringFolder, i + ".json"), new JObject { ["CommandId"] = ids[i], ["Name"] = "QueueCommands.RemoveMessages",
+                    ["Parameters"] = new JArray(queueNames[i], "2026-01-01", "", "payment,x") }.ToString());
+            for (int i = 0; i < 2; i++)
+                File.Move(Path.Combine(_f.MonitoringFolder, i + ".json"), Path.Combine(_f.MonitoringFolder, "commands", i + ".json"));
 
-            Assert.Equal("-0", MonitoringPluginFixture.Result(failed));
-            Assert.Equal("1", MonitoringPluginFixture.Result(result));
+            Assert.Equal("-0", MonitoringPluginFixture.Result(_f.WaitForResults(ids[0], 1)[0]));
+            Assert.Equal("1", MonitoringPluginFixture.Result(_f.WaitForResults(ids[1], 1)[0]));
             var left = _f.Gateway.QueueFiles(queue);
             Assert.DoesNotContain(match.MessageId + ".xml", left);
             Assert.Contains(otherType.MessageId + ".xml", left);
