@@ -100,9 +100,13 @@ namespace Backend.Tests
         {
             var id = Guid.NewGuid();
             File.WriteAllText(Path.Combine(MonitoringFolder, "commands", id + ".json"),
-                new JObject { ["CommandId"] = id, ["Name"] = name, ["Parameters"] = new JArray(parameters) }.ToString());
+                Command(id, name, parameters));
             return WaitForResults(id, 1).First();
         }
+
+        /// <summary>A command as the monitoring service stand-in reads it from its commands folder.</summary>
+        public static string Command(Guid id, string name, params string[] parameters) =>
+            new JObject { ["CommandId"] = id, ["Name"] = name, ["Parameters"] = new JArray(parameters) }.ToString();
 
         public List<JObject> WaitForResults(Guid commandId, int count)
         {
@@ -322,8 +326,8 @@ namespace Backend.Tests
             var ids = new[] { Guid.NewGuid(), Guid.NewGuid() };
             string[] queueNames = { "NoSuchQueue", "FailedIn" };
             for (int i = 0; i < 2; i++)
-                File.WriteAllText(Path.Combine(_f.MonitoringFolder, i + ".json"), new JObject { ["CommandId"] = ids[i], ["Name"] = "QueueCommands.RemoveMessages",
-                    ["Parameters"] = new JArray(queueNames[i], "2026-01-01", "", "payment,x") }.ToString());
+                File.WriteAllText(Path.Combine(_f.MonitoringFolder, i + ".json"),
+                    MonitoringPluginFixture.Command(ids[i], "QueueCommands.RemoveMessages", queueNames[i], "2026-01-01", "", "payment,x"));
             for (int i = 0; i < 2; i++)
                 File.Move(Path.Combine(_f.MonitoringFolder, i + ".json"), Path.Combine(_f.MonitoringFolder, "commands", i + ".json"));
 
@@ -340,7 +344,7 @@ namespace Backend.Tests
         {
             var id = Guid.NewGuid();
             File.WriteAllText(Path.Combine(_f.MonitoringFolder, "commands", id + ".json"),
-                new JObject { ["CommandId"] = id, ["Name"] = "InternalCommands.Kill", ["Parameters"] = new JArray("") }.ToString());
+                MonitoringPluginFixture.Command(id, "InternalCommands.Kill", ""));
 
             Assert.True(_f.Host.WaitForExit(30000));
             Assert.Equal(1, _f.Host.ExitCode);
