@@ -300,10 +300,13 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
 
                             var process = new Process() { StartInfo = startInfo };
                             process.Start();
-                            // Waits at most 30 seconds and ignores the return value. If the tool
-                            // has not finished, the file may be missing or incomplete when it is
-                            // checked below.
-                            process.WaitForExit(30000);
+                            // Waits at most 30 seconds, then ends the tool. The file may then be
+                            // missing or incomplete when it is checked below.
+                            if (!process.WaitForExit(30000))
+                            {
+                                process.Kill();
+                            }
+                            process.Dispose();
                         }
                         else
                         {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model;
+using Newtonsoft.Json;
 using static Dorrinex.WorkerService.Monitoring.LMGMonitoring.Static;
 
 namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
@@ -148,7 +149,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                     var v = c.Instance;
 
                     object[] args;
-                    if (parameters.Count == 1 && parameters[0].Length == 0)
+                    if (parameters == null || (parameters.Count == 1 && parameters[0].Length == 0))
                         args = new object[] { };
                     else
                         args = parameters.ToArray();
@@ -157,7 +158,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
 
                     if (!result.StartsWith("{") && !result.StartsWith("["))
                     {
-                        result = "\"" + result + "\"";
+                        result = JsonConvert.ToString(result);
                     }
 
                     result = string.Format("{{ \"result\" : {0} }}", result);
@@ -167,7 +168,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                     if (ex.InnerException != null)
                         ex = ex.InnerException;
 
-                    result = string.Format("{{ \"description\" : \"{0}\" }}", ex.ToString());
+                    result = string.Format("{{ \"description\" : {0} }}", JsonConvert.ToString(ex.ToString()));
                     resultCode = (int) CommandResult.ResultCodes.CommandFailed;
                     Static.Trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, ex.ToString());
                 }

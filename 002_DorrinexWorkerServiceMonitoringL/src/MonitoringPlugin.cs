@@ -49,9 +49,11 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
 
         private void TimerOnElapsed(object sender, System.Timers.ElapsedEventArgs elapsedEventArgs)
         {
-            if (_worker != null)
+            var worker = _worker;
+            var timer = _timer;
+            if (worker != null && timer != null)
             {
-                _worker.StartWorker((long)(_timer.Interval / 1000));
+                worker.StartWorker((long)(timer.Interval / 1000));
             }
         }
     }

@@ -16,6 +16,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             {
                 using (var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
                 {
+                    response.EnsureSuccessStatusCode();
                     using (var streamToReadFrom = await response.Content.ReadAsStreamAsync())
                     {
                         using (var streamToWriteTo = File.Open(destinationFile, FileMode.Create))

@@ -27,6 +27,10 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 {
                     startDate = _startDate;
                 }
+                else
+                {
+                    return result;
+                }
             }
             DateTime? endDate = null;
             if (!string.IsNullOrEmpty(toCreationDate))
@@ -34,6 +38,10 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 if (DateTime.TryParse(toCreationDate, out DateTime _endDate))
                 {
                     endDate = _endDate;
+                }
+                else
+                {
+                    return result;
                 }
             }
 
@@ -89,7 +97,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             }
             catch (Exception ex)
             {
-                Static.Trace.TraceEvent(TraceEventType.Error, 0, "Error: ", ex);
+                Static.Trace.TraceEvent(TraceEventType.Error, 0, "Error: {0}", ex);
                 _hasErrors = true;
             }
 
@@ -128,7 +136,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             }
             catch (Exception ex)
             {
-                Static.Trace.TraceEvent(TraceEventType.Error, 0, "Error reading ClientConfigurations: ", ex);
+                Static.Trace.TraceEvent(TraceEventType.Error, 0, "Error reading ClientConfigurations: {0}", ex);
                 _hasErrors = true;
             }
             finally
@@ -159,7 +167,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             }
             catch (Exception ex)
             {
-                Static.Trace.TraceEvent(TraceEventType.Error, 0, "Error reading Messages from queue '" + queueName + "': ", ex);
+                Static.Trace.TraceEvent(TraceEventType.Error, 0, "Error reading Messages from queue '" + queueName + "': {0}", ex);
                 _hasErrors = true;
             }
             finally
@@ -197,7 +205,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 }
                 catch (Exception ex)
                 {
-                    Static.Trace.TraceEvent(TraceEventType.Error, 0, "Error deleting Messages from queue '" + queueName + "': ", ex);
+                    Static.Trace.TraceEvent(TraceEventType.Error, 0, "Error deleting Messages from queue '" + queueName + "': {0}", ex);
                     _hasErrors = true;
                 }
                 finally

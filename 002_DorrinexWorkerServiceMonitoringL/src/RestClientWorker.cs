@@ -48,7 +48,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             {
                 WorkerSupportsCancellation = true,
             };
-            _worker.DoWork += WorkerOnDoWork;
+            _worker.DoWork += (sender, e) => WorkerOnDoWork(sender, e).Wait();
         }
 
         /// <summary>
@@ -100,14 +100,15 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             if (_client != null)
             {
                 _client.Dispose();
+                _client = null;
             }
         }
 
         /// <summary>
-        /// Everything is caught inside, because an async void handler cannot pass exceptions back
-        /// to the BackgroundWorker.
+        /// The BackgroundWorker waits for the whole run, so it stays busy until the run ends.
+        /// Everything is caught inside.
         /// </summary>
-        private async void WorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
+        private async Task WorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
         {
             TimeSpan sleepTime = new TimeSpan(0, 0, (int)_interval);
             List<Command> commands = null;
@@ -218,8 +219,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
 
         /// <summary>
         /// Only TaskCanceledException is caught here, so other errors end the run in
-        /// WorkerOnDoWork. A non-JSON reply gives null. A reply without a Content-Type header
-        /// throws.
+        /// WorkerOnDoWork. A non-JSON reply, or one without a Content-Type header, gives null.
         /// </summary>
         private async Task<IntegrationServiceConfiguration> StatusServiceAsync(IntegrationServiceConfiguration config)
         {
@@ -228,7 +228,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             {
                 HttpResponseMessage response = await _client.PostAsJsonAsync("status", config);
                 TraceInformation("HttpResponse: StatusCode={0}", response.StatusCode);
-                if (response.Content.Headers.ContentType.MediaType == "application/json")
+                if (response.Content.Headers.ContentType?.MediaType == "application/json")
                 {
                     var resConfig = await response.Content.ReadAsAsync<IntegrationServiceConfiguration>();
                     return resConfig;
@@ -249,7 +249,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 // Only the instance id is posted, not the container.
                 HttpResponseMessage response = await _client.PostAsJsonAsync("commandfetch", config.InstanceId);
                 TraceInformation("HttpResponse: StatusCode={0}", response.StatusCode);
-                if (response.Content.Headers.ContentType.MediaType == "application/json")
+                if (response.Content.Headers.ContentType?.MediaType == "application/json")
                 {
                     var resConfig = await response.Content.ReadAsAsync<CommandContainer>();
                     return resConfig;

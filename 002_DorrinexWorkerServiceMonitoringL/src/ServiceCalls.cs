@@ -25,7 +25,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 HttpResponseMessage response = await _client.PostAsJsonAsync<LMGInfo>("info", info);
 
                 Static.TraceInformation("HttpResponse: StatusCode={0}", response.StatusCode);
-                if (response.Content.Headers.ContentType.MediaType == "application/json")
+                if (response.Content.Headers.ContentType?.MediaType == "application/json")
                 {
                     LMGInfo commands = await response.Content.ReadAsAsync<LMGInfo>();
                     Static.TraceInformation("HttpResponse: String={0}", commands.ToString());
@@ -46,7 +46,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 HttpResponseMessage response = await _client.PostAsJsonAsync<CommandResult>("commandresult", info);
 
                 Static.TraceInformation("HttpResponse: StatusCode={0}", response.StatusCode);
-                if (response.Content.Headers.ContentType.MediaType == "application/json")
+                if (response.Content.Headers.ContentType?.MediaType == "application/json")
                 {
                     CommandResult commands = await response.Content.ReadAsAsync<CommandResult>();
                     Static.TraceInformation("HttpResponse: String={0}", commands.ToString());

@@ -148,9 +148,10 @@ namespace SELBENOR.ApplicationServer.ExeHost
 
             int interval = 30000;
             var timerInterval = ConfigurationManager.AppSettings["WorkerTimerInterval"];
-            // The setting is in seconds: "60" gives 60000 ms. An empty setting keeps 30000 ms.
-            if (!string.IsNullOrEmpty(timerInterval) && int.TryParse(timerInterval, out interval))
-                interval *= 1000;
+            // The setting is in seconds: "60" gives 60000 ms. An empty setting or one that is no
+            // number keeps 30000 ms.
+            if (!string.IsNullOrEmpty(timerInterval) && int.TryParse(timerInterval, out int seconds))
+                interval = seconds * 1000;
 
             // The count and limit are reset before the config is read, so the setting replaces any
             // earlier limit.
@@ -158,7 +159,7 @@ namespace SELBENOR.ApplicationServer.ExeHost
             _maxWorkerFails = 10;
             _interval = interval;
             timerInterval = ConfigurationManager.AppSettings["MaxWorkerFails"];
-            if (!string.IsNullOrEmpty(timerInterval)) int.TryParse(timerInterval, out _maxWorkerFails);
+            if (!string.IsNullOrEmpty(timerInterval) && int.TryParse(timerInterval, out int maxWorkerFails)) _maxWorkerFails = maxWorkerFails;
 
             _timer = new Timer();
             _timer.Elapsed += TimerOnElapsed;

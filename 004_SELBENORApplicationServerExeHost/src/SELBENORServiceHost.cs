@@ -206,11 +206,11 @@ namespace SELBENOR.ApplicationServer.ExeHost
                         }
                     }
 
-                    //// get rid of exceptions
+                    //// keep exception details from the clients
                     var debugBehavior = serviceHost.Description.Behaviors.Find<ServiceDebugBehavior>();
                     if (debugBehavior != null)
                     {
-                        debugBehavior.IncludeExceptionDetailInFaults = true;
+                        debugBehavior.IncludeExceptionDetailInFaults = false;
                     }
 
                     // Printed before Open, so a line may appear for a service whose host then
@@ -306,9 +306,9 @@ namespace SELBENOR.ApplicationServer.ExeHost
 
                     Traces.Default.Trace(TraceEventType.Information, TraceMessage.Build("load service", string.Format("ContractType={0}, ContractAssembly={1}, Name={2}, ImplementationType={3}, ImplementationAssembly={4}, IsJsonEndpoint={5}", contractType, dllOfContract, name, implementationType, dllOfImplementation, isJsonEndpoint)));
 
-                    // GetType returns null for an unknown type name, and no error is raised here.
-                    Type contract = Assembly.LoadFrom(dllOfContract).GetType(contractType);
-                    Type implementation = Assembly.LoadFrom(dllOfImplementation).GetType(implementationType);
+                    // An unknown type name throws, so the entry is traced and skipped like a failed load.
+                    Type contract = Assembly.LoadFrom(dllOfContract).GetType(contractType, true);
+                    Type implementation = Assembly.LoadFrom(dllOfImplementation).GetType(implementationType, true);
                     ServiceDescription serviceDescription = new ServiceDescription(name, implementation, contract);
                     serviceDescription.IsJsonEndpoint = isJsonEndpoint;
                     if (!isJsonEndpoint)
@@ -397,19 +397,20 @@ namespace SELBENOR.ApplicationServer.ExeHost
             lock (_lockObject)
             {
                 Traces.Default.Trace(TraceEventType.Information, TraceMessage.Build(string.Format("ExecuteActionNotifier_ExecuteAction --> Enter Critical Section Event={0}", e.Value)));
-                // Each event replaces _timer with a new one-shot timer firing after 3 s; only the
-                // latest reference is kept and disposed later.
-                _timer = new System.Threading.Timer(new TimerCallback(TimerCallBack), e.Value.ToLower(), 3000, Timeout.Infinite);
+                // Each event gets a new one-shot timer firing after 3 s, which its own callback
+                // disposes; _timer keeps the latest.
+                System.Threading.Timer timer = null;
+                timer = _timer = new System.Threading.Timer(state => TimerCallBack(timer, state), e.Value.ToLower(), 3000, Timeout.Infinite);
             }
 
             Traces.Default.Trace(TraceEventType.Information, TraceMessage.Build(string.Format("ExecuteActionNotifier_ExecuteAction --> End Event={0}", e.Value)));
             
         }
 
-        private void TimerCallBack(Object state)
+        private void TimerCallBack(System.Threading.Timer timer, Object state)
         {
             // Drop the timer
-            _timer.Dispose();
+            timer.Dispose();
 
             Traces.Default.Trace(TraceEventType.Information, TraceMessage.Build(string.Format("TimerCallBack ExecuteAction {0}", state.ToString())));
 

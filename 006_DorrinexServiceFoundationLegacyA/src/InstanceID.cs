@@ -133,8 +133,9 @@ public static class InstanceID
             else
                 localMachineX64View = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-            _machineGuid = localMachineX64View.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography")
-                                             .GetValue(@"MachineGuid") as string;
+            using (localMachineX64View)
+            using (RegistryKey? cryptography = localMachineX64View.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
+                _machineGuid = cryptography.GetValue(@"MachineGuid") as string;
         }
         return _machineGuid;
     }
@@ -144,7 +145,7 @@ public static class InstanceID
         if (TextToHash == null || TextToHash.Length == 0)
             return string.Empty;
 
-        MD5CryptoServiceProvider md5Obj = new MD5CryptoServiceProvider();
+        using MD5CryptoServiceProvider md5Obj = new MD5CryptoServiceProvider();
         // Encoding.Default is the system ANSI code page, so non-ASCII paths hash differently on
         // machines with other code pages.
         byte[] bytesToHash = Encoding.Default.GetBytes(TextToHash);

@@ -117,6 +117,7 @@ namespace Dorrinex.App.Portal.LmgImportExport
             if (this.panelControl1.Controls.Contains(this._currentControl))
             {
                 this.panelControl1.Controls.Remove(this._currentControl);
+                this._currentControl.Dispose();
                 this._currentControl = null;
             }
 
@@ -246,6 +247,7 @@ namespace Dorrinex.App.Portal.LmgImportExport
         private void BarButtonItemLoadAppConfigItemClick(object sender, ItemClickEventArgs e)
         {
             Cursor oldCursor = Cursor.Current;
+            string previousAppConfigFile = _bo?.LoadedAppConfigFile;
             try
             {
                 using (var dlg = new OpenFileDialog())
@@ -268,8 +270,8 @@ namespace Dorrinex.App.Portal.LmgImportExport
             {
                 ex.ShowMessageBox();
                 // _bo can already be null here, because ClearBo ran before the new LmgBo was
-                // built. In that case null is passed on instead of the previous file.
-                SetBo(new LmgBo(_bo?.LoadedAppConfigFile));
+                // built, so the previous file was taken before.
+                SetBo(new LmgBo(previousAppConfigFile));
             }
             finally
             {

@@ -79,6 +79,8 @@ namespace Backend.Tests
                 Assert.Equal("*", preflight.Headers["Access-Control-Allow-Origin"]);
                 Assert.Contains("GET", preflight.Headers["Access-Control-Allow-Methods"]);
 
+                // A second action within 3 s of the first is carried out too.
+                Send("GET", $"http://localhost:8741/{id}/control/execute/hello").Close();
                 var close = Send("GET", $"http://localhost:8741/{id}/control/execute/close");
                 Assert.Equal("*", close.Headers["Access-Control-Allow-Origin"]);
                 Assert.Contains("\"Accepted\":true", new StreamReader(close.GetResponseStream()).ReadToEnd());
@@ -94,15 +96,28 @@ namespace Backend.Tests
                 File.Delete(file);
         }
 
-        [Fact]
-        public void EnterEndsTheProgramWithExitCode10()
+        [Theory]
+        [InlineData(null, "30")]
+        [InlineData("/services:ServiceControl.NoSuchContract, ServiceControl.dll, control, ServiceControl.ServiceControlService, ServiceControl.dll, true, false", "30")] // skipped
+        [InlineData(null, "30 s")] // no number: the default interval
+        public void EnterEndsTheProgramWithExitCode10(string argument, string workerTimerInterval)
         {
-            using (var server = Start("/sdnport:8742"))
+            var config = Path.Combine(BinDir, "SELBENOR.ApplicationServer.ExeHost.exe.config");
+            var configText = File.ReadAllText(config);
+            File.WriteAllText(config, configText.Replace("key=\"WorkerTimerInterval\" value=\"30\"", $"key=\"WorkerTimerInterval\" value=\"{workerTimerInterval}\""));
+            try
             {
-                ReadUntil(server, "Press <ENTER>");
-                server.StandardInput.WriteLine();
-                Assert.True(server.WaitForExit(30000));
-                Assert.Equal(10, server.ExitCode);
+                using (var server = argument == null ? Start("/sdnport:8742") : Start("/sdnport:8742", argument))
+                {
+                    ReadUntil(server, "Press <ENTER>");
+                    server.StandardInput.WriteLine();
+                    Assert.True(server.WaitForExit(30000));
+                    Assert.Equal(10, server.ExitCode);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(config, configText);
             }
         }
 

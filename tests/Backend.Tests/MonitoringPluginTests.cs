@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -40,21 +41,7 @@ namespace Backend.Tests
         public MonitoringPluginFixture()
         {
             Gateway = new GatewayFixture(Client);
-            // Another run on this machine may hold the port for a while: wait for it.
-            for (int tries = 0; ; tries++)
-            {
-                Monitoring = new MonitoringServer("http://localhost:8731/", MonitoringFolder);
-                try
-                {
-                    Monitoring.Start();
-                    break;
-                }
-                catch (Exception e) when (tries < 60 && (e is System.Net.Sockets.SocketException || e is System.Net.HttpListenerException))
-                {
-                    Monitoring.Dispose();
-                    Thread.Sleep(1000);
-                }
-            }
+            StartMonitoring();
 
             string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
             Copy(Path.Combine(repo, "examples", "WorkerServiceHost", "bin", "Debug"), HostFolder);
@@ -75,6 +62,25 @@ namespace Backend.Tests
             }
             config.Save(HostConfig);
             StartHost();
+        }
+
+        public void StartMonitoring()
+        {
+            // Another run on this machine may hold the port for a while: wait for it.
+            for (int tries = 0; ; tries++)
+            {
+                Monitoring = new MonitoringServer("http://localhost:8731/", MonitoringFolder);
+                try
+                {
+                    Monitoring.Start();
+                    break;
+                }
+                catch (Exception e) when (tries < 60 && (e is System.Net.Sockets.SocketException || e is System.Net.HttpListenerException))
+                {
+                    Monitoring.Dispose();
+                    Thread.Sleep(1000);
+                }
+            }
         }
 
         public string HostConfig => Path.Combine(HostFolder, "WorkerServiceHost.exe.config");
@@ -311,7 +317,11 @@ namespace Backend.Tests
 
             var downloaded = _f.Run("PluginDownloader.GetCommandPlugin", "Greeting.dll", md5, url);
             Assert.Equal(Path.Combine(_f.HostFolder, "CommandPlugins", "Greeting.dll"), MonitoringPluginFixture.Result(downloaded));
-            Assert.Equal("Hello World", MonitoringPluginFixture.Result(_f.Run("Greeting.Hello", "World")));
+            Assert.Equal("Hello \"World\"", MonitoringPluginFixture.Result(_f.Run("Greeting.Hello", "\"World\"")));
+
+            var notFound = _f.Run("PluginDownloader.GetCommandPlugin", "Missing.dll", "", "http://localhost:8731/plugins/Missing.dll");
+            Assert.Equal(2, (int)notFound["ResultCode"]);
+            Assert.False(File.Exists(Path.Combine(_f.HostFolder, "CommandPlugins", "Missing.dll")));
         }
 
         [Fact]
@@ -322,17 +332,20 @@ namespace Backend.Tests
             var otherType = _f.Gateway.PutMessage(queue, new MessageDescription { MessageType = "other", CreationDate = new DateTime(2026, 3, 1) }, new byte[1]);
             var tooOld = _f.Gateway.PutMessage(queue, new MessageDescription { MessageType = "payment", CreationDate = new DateTime(2025, 3, 1) }, new byte[1]);
 
-            // Both go out in one batch, so one QueueCommands runs the failing call, then the correct one.
-            var ids = new[] { Guid.NewGuid(), Guid.NewGuid() };
-            string[] queueNames = { "NoSuchQueue", "FailedIn" };
-            for (int i = 0; i < 2; i++)
+            // All go out in one batch, so one QueueCommands runs the failing calls, then the correct one.
+            // A bound that is no date here deletes nothing.
+            var ids = new[] { Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid() };
+            string[] queueNames = { "FailedIn", "NoSuchQueue", "FailedIn" };
+            string[] fromDates = { "31.12.2025", "2026-01-01", "2026-01-01" };
+            for (int i = 0; i < 3; i++)
                 File.WriteAllText(Path.Combine(_f.MonitoringFolder, i + ".json"),
-                    MonitoringPluginFixture.Command(ids[i], "QueueCommands.RemoveMessages", queueNames[i], "2026-01-01", "", "payment,x"));
-            for (int i = 0; i < 2; i++)
+                    MonitoringPluginFixture.Command(ids[i], "QueueCommands.RemoveMessages", queueNames[i], fromDates[i], "", "payment,x"));
+            for (int i = 0; i < 3; i++)
                 File.Move(Path.Combine(_f.MonitoringFolder, i + ".json"), Path.Combine(_f.MonitoringFolder, "commands", i + ".json"));
 
             Assert.Equal("-0", MonitoringPluginFixture.Result(_f.WaitForResults(ids[0], 1)[0]));
-            Assert.Equal("1", MonitoringPluginFixture.Result(_f.WaitForResults(ids[1], 1)[0]));
+            Assert.Equal("-0", MonitoringPluginFixture.Result(_f.WaitForResults(ids[1], 1)[0]));
+            Assert.Equal("1", MonitoringPluginFixture.Result(_f.WaitForResults(ids[2], 1)[0]));
             var left = _f.Gateway.QueueFiles(queue);
             Assert.DoesNotContain(match.MessageId + ".xml", left);
             Assert.Contains(otherType.MessageId + ".xml", left);
@@ -350,6 +363,52 @@ namespace Backend.Tests
             Assert.Equal(1, _f.Host.ExitCode);
             _f.StartHost();
             Assert.Equal("restarted", MonitoringPluginFixture.Result(_f.WaitForResults(id, 1)[0]));
+        }
+
+        [Fact]
+        public void RunsDoNotOverlapAndRepliesWithoutContentAreNoError()
+        {
+            File.WriteAllText(Path.Combine(_f.HostFolder, "restart.txt"), Guid.NewGuid().ToString());
+            int outputBefore;
+            lock (_f.HostOutput)
+                outputBefore = _f.HostOutput.Length;
+            int open = 0, most = 0, calls = 0;
+            var counter = new object();
+            _f.Monitoring.Dispose();
+            try
+            {
+                // Each call is answered after 2 s with no content, while the host starts a run every second.
+                using (var slow = new HttpListener())
+                {
+                    slow.Prefixes.Add("http://localhost:8731/");
+                    slow.Start();
+                    var end = DateTime.Now.AddSeconds(8);
+                    while (DateTime.Now < end)
+                    {
+                        var next = slow.BeginGetContext(null, null);
+                        if (!next.AsyncWaitHandle.WaitOne(end - DateTime.Now))
+                            break;
+                        var context = slow.EndGetContext(next);
+                        ThreadPool.QueueUserWorkItem(_ =>
+                        {
+                            lock (counter) { calls++; most = Math.Max(most, ++open); }
+                            Thread.Sleep(2000);
+                            lock (counter) open--;
+                            try { context.Response.Close(); } catch (Exception) { }
+                        });
+                    }
+                    Thread.Sleep(2500);
+                }
+            }
+            finally
+            {
+                _f.StartMonitoring();
+            }
+
+            Assert.True(calls >= 2);
+            Assert.Equal(1, most);
+            lock (_f.HostOutput)
+                Assert.DoesNotContain("NullReferenceException", _f.HostOutput.ToString().Substring(outputBefore));
         }
 
         [Fact]

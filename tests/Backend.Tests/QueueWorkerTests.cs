@@ -105,6 +105,8 @@ namespace Backend.Tests
                 Assert.Contains(metadata, m => m.Contains(">a1<"));
                 Assert.Contains(metadata, m => m.Contains(">a2<"));
             }
+            if (messageType == "rueck_printfaktura") // the handler's temp file is gone once the copy is stored
+                Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), Path.GetFileName(Assert.Single(Directory.GetFiles(stored, "*.tmp"))))));
             Assert.DoesNotContain(_ctx.Gateway.QueueFiles(_ctx.Queue("In")), f => f.StartsWith(description.MessageId));
             Assert.Contains(Log(description, LogVerbosity.Status), e => e.Status == MessageStatus.Successfull);
         }

@@ -226,14 +226,13 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
                             {
                                 string line = reader.ReadLine();
 
-                                // The prefix match ignores case, but Replace below is
-                                // case-sensitive. A line "kdnr=123" therefore matches and is
-                                // returned unchanged as "kdnr=123", while "KDNr=123" yields "123".
+                                // The prefix match ignores case: "kdnr=123" and "KDNr=123" both
+                                // yield "123".
                                 if (line.StartsWith("KDNr=", StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    // Replace removes every occurrence of "KDNr=" in the line, not
-                                    // only the leading one. Only the first matching line is used.
-                                    return line.Replace("KDNr=", "");
+                                    // Only the leading key is removed. Only the first matching
+                                    // line is used.
+                                    return line.Substring("KDNr=".Length);
                                 }
                             }
                         }

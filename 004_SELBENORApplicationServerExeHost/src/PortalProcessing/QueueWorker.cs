@@ -300,7 +300,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                                 if (message.HandlerResult == HandlerResultType.OutOfMemory)
                                 {
                                     Thread.Yield();
-                                    break;
+                                    return;
                                 }
                                 // start minus now gives a negative span. The mm and ss format
                                 // specifiers ignore the sign.

@@ -486,10 +486,10 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
             int intervalMax = 1440; // 24 h
             int upperLimit = 72 * 60;
             string sMaxInterval = ConfigurationManager.AppSettings["MaxRepetitionInterval"];
-            // A value that does not parse still overwrites intervalMax with 0, because TryParse
-            // sets its out value on failure. The clamp caps valid values at 72 hours.
-            if (!String.IsNullOrEmpty(sMaxInterval) && Int32.TryParse(sMaxInterval, out intervalMax))
+            // A value that does not parse keeps the 24 h. The clamp caps valid values at 72 hours.
+            if (!String.IsNullOrEmpty(sMaxInterval) && Int32.TryParse(sMaxInterval, out int parsedMax))
             {
+                intervalMax = parsedMax;
                 if (intervalMax > upperLimit)
                 {
                     intervalMax = upperLimit;

@@ -50,10 +50,9 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
             // returns.
             if (MessageHandlerTools.WriteTempFile(message, ref filename))
             {
-                // No DeleteTempFile call follows here, so the temp file stays on disk after
-                // processing.
                 MessageHandlerTools.ProcessMessage(message, queueName, 
                     h => h.ProcessDruckdienstleisterFakturaDaten(metadaten, clientConfiguration._ApplicationData, clientConfiguration._ClientType, message.MessageId, filename));
+                MessageHandlerTools.DeleteTempFile(filename);
             }
         }
     }
