@@ -92,6 +92,43 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void UiMain_LoadingAConfigThatFails_ShowsThePreviousOneAgain()
+        {
+            using (var gateway = new GatewayFixture())
+            using (var form = new Form())
+            using (var answer = new Timer { Interval = 300 })
+            {
+                ConfigValues.SetSchedulerPaths(null, gateway.DataFolder);
+                var config = CopyClientConfig(true);
+                var broken = Path.Combine(Path.GetTempPath(), "lmg-" + Guid.NewGuid().ToString("N") + ".config");
+                File.WriteAllText(broken, "<configuration>");
+                var ui = new UiMain(new LmgBo(config));
+                form.Controls.Add(ui);
+                form.Show();
+                answer.Tick += (s, e) =>
+                {
+                    // The file dialog gets the broken file's name, the error message its OK.
+                    foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+                    {
+                        var fileName = Find<ComboBox>(dialog).LastOrDefault(c => c.GetType() == typeof(ComboBox));
+                        if (fileName == null)
+                        {
+                            dialog.DialogResult = DialogResult.OK;
+                            continue;
+                        }
+                        fileName.Text = broken;
+                        Find<Button>(dialog).Single(b => b.Text == "Open").PerformClick();
+                    }
+                };
+                answer.Start();
+
+                Items(ui).Single(i => i.Text == "...").PerformClick();
+
+                Assert.Contains(Items(ui), i => i.Text == config);
+            }
+        }
+
+        [Fact]
         public void EnableAndDisableWorkerServices_SwitchTheGatewaysFlag()
         {
             using (var gateway = new GatewayFixture(GatewayFixture.Client()))
