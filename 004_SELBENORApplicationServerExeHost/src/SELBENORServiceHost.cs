@@ -37,7 +37,6 @@ namespace SELBENOR.ApplicationServer.ExeHost
             get;
             private set;
         }
-        private Timer _timer;
         private bool _stopRequested = false;
         private readonly List<ServiceHost> _serviceHosts = new List<ServiceHost>();
         private readonly object _lockObject = new object();
@@ -398,9 +397,9 @@ namespace SELBENOR.ApplicationServer.ExeHost
             {
                 Traces.Default.Trace(TraceEventType.Information, TraceMessage.Build(string.Format("ExecuteActionNotifier_ExecuteAction --> Enter Critical Section Event={0}", e.Value)));
                 // Each event gets a new one-shot timer firing after 3 s, which its own callback
-                // disposes; _timer keeps the latest.
+                // disposes.
                 System.Threading.Timer timer = null;
-                timer = _timer = new System.Threading.Timer(state => TimerCallBack(timer, state), e.Value.ToLower(), 3000, Timeout.Infinite);
+                timer = new System.Threading.Timer(state => TimerCallBack(timer, state), e.Value.ToLower(), 3000, Timeout.Infinite);
             }
 
             Traces.Default.Trace(TraceEventType.Information, TraceMessage.Build(string.Format("ExecuteActionNotifier_ExecuteAction --> End Event={0}", e.Value)));
