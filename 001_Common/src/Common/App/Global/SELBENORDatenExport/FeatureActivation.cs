@@ -132,8 +132,8 @@ namespace Common.App.Global.SELBENORDatenExport
                   {
                      LogError(String.Format("Fehler in Common.App.Global.SELBENORDatenExport.FeatureActivationAction beim Upload der Feature-Meldung '{0}'!", fileName));
                   }
-                     // The temporary file is deleted whether the upload succeeded or not.
-                     File.Delete(fileName);
+                  // The temporary file is deleted whether the upload succeeded or not.
+                  File.Delete(fileName);
                }
                else
                {
@@ -223,7 +223,7 @@ namespace Common.App.Global.SELBENORDatenExport
          }
          catch (Exception ee)
          {
-            LogError(String.Format("Fehler in Common.App.Global.SELBENORDatenExport.FeatureActivationAction beim Auslesen der Exportbeschreibung, GetValueFromExportDS(string, string)", new object[] { }));
+            LogError("Fehler in Common.App.Global.SELBENORDatenExport.FeatureActivationAction beim Auslesen der Exportbeschreibung, GetValueFromExportDS(string, string)");
             throw new Exception("GetValueFromExportDS(string, string)", ee);
          }
 
@@ -253,7 +253,7 @@ namespace Common.App.Global.SELBENORDatenExport
          }
          catch (Exception ee)
          {
-            LogError(String.Format("Fehler in Common.App.Global.SELBENORDatenExport.FeatureActivationAction beim Auslesen der Exportbeschreibung", new object[] { }));
+            LogError("Fehler in Common.App.Global.SELBENORDatenExport.FeatureActivationAction beim Auslesen der Exportbeschreibung");
             throw new Exception("GetExportDescription()", ee);
          }
 

@@ -107,7 +107,7 @@ namespace Common.App.Global.SELBENORDatenExport
          }
          catch (Exception ee)
          {
-            LogError(String.Format("Fehler in Common.App.Global.SELBENORDatenExport.ZVUploadAction beim Auslesen der Exportbeschreibung, GetValueFromExportDS(string, string)", new object[] { }));
+            LogError("Fehler in Common.App.Global.SELBENORDatenExport.ZVUploadAction beim Auslesen der Exportbeschreibung, GetValueFromExportDS(string, string)");
             throw new Exception("GetValueFromExportDS(string, string)", ee);
          }
 
@@ -141,7 +141,7 @@ namespace Common.App.Global.SELBENORDatenExport
          }
          catch (Exception ee)
          {
-            LogError(String.Format("Fehler in Common.App.Global.ZVUploadAction beim Auslesen der Exportbeschreibung", new object[] { }));
+            LogError("Fehler in Common.App.Global.ZVUploadAction beim Auslesen der Exportbeschreibung");
             throw new Exception("GetExportDescription()", ee);
          }
 
