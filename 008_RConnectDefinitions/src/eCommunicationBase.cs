@@ -6,7 +6,7 @@ namespace RConnect.Definitions
     /// </summary>
     public abstract class eCommunicationBase : eMessageBase
     {
-        #region Klanzlei
+        #region Kanzlei
 
         public abstract int KanzleiNr { get; set; }
         public abstract int KanzleiStandortNr { get; set; }
