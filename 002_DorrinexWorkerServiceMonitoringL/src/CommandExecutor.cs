@@ -192,10 +192,10 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
         /// </summary>
         void ChangeInterval(Command command)
         {
-            var minutesString = command.Parameters?.FirstOrDefault();
-            if (!string.IsNullOrWhiteSpace(minutesString))
+            var interval = command.Parameters?.FirstOrDefault();
+            if (!string.IsNullOrWhiteSpace(interval))
             {
-                Settings.SetInterval(minutesString);
+                Settings.SetInterval(interval);
             }
         }
 

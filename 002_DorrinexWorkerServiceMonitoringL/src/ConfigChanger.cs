@@ -27,20 +27,20 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 throw new ApplicationException($"ConfigFileScope {descr[0]} not found");
             }
 
-            var usage = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            var exeDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 
             List<string> temp = new List<string>();
             switch (scope)
             {
                 case ConfigFileScope.AllConfigs:
-                    files = Directory.GetFiles(usage,"*.config");
+                    files = Directory.GetFiles(exeDirectory,"*.config");
                     break;
                 case ConfigFileScope.AppConfig:
                     if(File.Exists(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile))
                         files = new []{AppDomain.CurrentDomain.SetupInformation.ConfigurationFile};
                     break;
                 case ConfigFileScope.WildCardFiles:
-                    files = Directory.GetFiles(usage, descr[1]);
+                    files = Directory.GetFiles(exeDirectory, descr[1]);
                     break;
                 case ConfigFileScope.FullNames:
                     foreach (string file in descr.Skip(1).ToArray())
@@ -51,7 +51,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                         }
                         else
                         {
-                            temp.Add(Path.Combine(usage, file));
+                            temp.Add(Path.Combine(exeDirectory, file));
                         }
                     }
                     files = temp.ToArray();
@@ -59,14 +59,14 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 case ConfigFileScope.AppConfigAndDirectory:
                     if(File.Exists(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile))
                         temp.Add(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
-                    temp.AddRange(DirectoryHelper.FindFiles(Path.Combine(usage,descr[1]), "*.config"));
+                    temp.AddRange(DirectoryHelper.FindFiles(Path.Combine(exeDirectory,descr[1]), "*.config"));
                     files = temp.ToArray();
                     break;
                 case ConfigFileScope.AllConfigsRecurse:
-                    files = DirectoryHelper.FindFiles(usage, "*.config");
+                    files = DirectoryHelper.FindFiles(exeDirectory, "*.config");
                     break;
                 case ConfigFileScope.WildCardFilesRecurse:
-                    files = DirectoryHelper.FindFiles(usage, descr[1]);
+                    files = DirectoryHelper.FindFiles(exeDirectory, descr[1]);
                     break;
                 case ConfigFileScope.LocalGatewayDataset:
                     files = new[] { Path.Combine( Dorrinex.ServiceFoundation.LegacyApplicationHelper.ConfigValues.SchedulerDataPath, @"LMQ\LocalData", "LocalGatewayDataset.xml")};
@@ -91,7 +91,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             else
             {
                 Static.TraceInformation($"DecodeFileScope -> No file found. Current config:");
-                Static.TraceInformation($"- Exe CurrentDir: {usage}");
+                Static.TraceInformation($"- Exe CurrentDir: {exeDirectory}");
                 Static.TraceInformation($"- {GetTraceInfoForFile(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)}");
                 Static.TraceInformation($"- {GetTraceInfoForFile(Path.Combine( Dorrinex.ServiceFoundation.LegacyApplicationHelper.ConfigValues.SchedulerDataPath, @"LMQ\LocalData", "LocalGatewayDataset.xml"))}");
                 var userConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);

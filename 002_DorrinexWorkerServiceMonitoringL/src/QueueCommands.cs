@@ -64,8 +64,8 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 foreach (var clientConfiguration in listConfigurations)
                 {
 
-                    string QueueName = clientConfiguration.QueueId.ToString() + "_" + queueName;
-                    var listMessages = GetMessages(QueueName);
+                    string clientQueueName = clientConfiguration.QueueId.ToString() + "_" + queueName;
+                    var listMessages = GetMessages(clientQueueName);
 
                     if (listMessages.Any())
                     {
@@ -89,7 +89,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
 
                         if (deleteMessages.Any())
                         {
-                            var deleted = DeleteMessages(QueueName, deleteMessages);
+                            var deleted = DeleteMessages(clientQueueName, deleteMessages);
                             countDeleted += deleted;
                         }
                     }

@@ -102,14 +102,14 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
             {
                 ClientType = ClientTypeEnum.SBS;
                 // Every "DataPath=" is removed, so "DataPath=D:\Data" gives "D:\Data".
-                string cdDir = config.ApplicationData.Replace("DataPath=", "");
+                string dataDirectory = config.ApplicationData.Replace("DataPath=", "");
                 try
                 {
                     // DataPath is set only when the directory exists on this machine; otherwise it
                     // stays null.
-                    if (!String.IsNullOrWhiteSpace(cdDir) && Directory.Exists(cdDir))
+                    if (!String.IsNullOrWhiteSpace(dataDirectory) && Directory.Exists(dataDirectory))
                     {
-                        DataPath = cdDir;
+                        DataPath = dataDirectory;
                     }
                 }
                 catch (Exception ex)

@@ -217,10 +217,10 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring.Model
             {
                 try
                 {
-                    string customDirectory = Path.Combine(clientConfig.DataPath, "SBSLOHN.INI");
-                    if (File.Exists(customDirectory))
+                    string iniFile = Path.Combine(clientConfig.DataPath, "SBSLOHN.INI");
+                    if (File.Exists(iniFile))
                     {
-                        using (StreamReader reader = new StreamReader(customDirectory))
+                        using (StreamReader reader = new StreamReader(iniFile))
                         {
                             while (!reader.EndOfStream)
                             {
