@@ -158,14 +158,14 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 }
                 else if ((DateTime.Now - _lastCommandCall).TotalSeconds > AppSettings.Default.CommandFetchSeconds)
                 {
-                    CommandContainer cc1 = new CommandContainer();
-                    cc1.InstanceId = config.InstanceId.Value;
+                    CommandContainer request = new CommandContainer();
+                    request.InstanceId = config.InstanceId.Value;
 
                     _lastCommandCall = DateTime.Now;
-                    var cc = await CommandServiceAsync(cc1);
-                    if (cc != null)
+                    var reply = await CommandServiceAsync(request);
+                    if (reply != null)
                     {
-                        commands = cc.Commands;
+                        commands = reply.Commands;
                     }
                 }
                 #endregion
@@ -230,8 +230,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 TraceInformation("HttpResponse: StatusCode={0}", response.StatusCode);
                 if (response.Content.Headers.ContentType?.MediaType == "application/json")
                 {
-                    var resConfig = await response.Content.ReadAsAsync<IntegrationServiceConfiguration>();
-                    return resConfig;
+                    return await response.Content.ReadAsAsync<IntegrationServiceConfiguration>();
                 }
             }
             catch (TaskCanceledException ex)
@@ -241,18 +240,17 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
 
             return null;
         }
-        private async Task<CommandContainer> CommandServiceAsync(CommandContainer config)
+        private async Task<CommandContainer> CommandServiceAsync(CommandContainer request)
         {
             TraceInformation("{0}.CommandServiceAsync URL={1}", GetType().Name, _client.BaseAddress.OriginalString);
             try
             {
                 // Only the instance id is posted, not the container.
-                HttpResponseMessage response = await _client.PostAsJsonAsync("commandfetch", config.InstanceId);
+                HttpResponseMessage response = await _client.PostAsJsonAsync("commandfetch", request.InstanceId);
                 TraceInformation("HttpResponse: StatusCode={0}", response.StatusCode);
                 if (response.Content.Headers.ContentType?.MediaType == "application/json")
                 {
-                    var resConfig = await response.Content.ReadAsAsync<CommandContainer>();
-                    return resConfig;
+                    return await response.Content.ReadAsAsync<CommandContainer>();
                 }
             }
             catch (TaskCanceledException ex)

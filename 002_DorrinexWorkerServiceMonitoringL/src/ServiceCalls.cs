@@ -27,9 +27,9 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 Static.TraceInformation("HttpResponse: StatusCode={0}", response.StatusCode);
                 if (response.Content.Headers.ContentType?.MediaType == "application/json")
                 {
-                    LMGInfo commands = await response.Content.ReadAsAsync<LMGInfo>();
-                    Static.TraceInformation("HttpResponse: String={0}", commands.ToString());
-                    return commands;
+                    LMGInfo reply = await response.Content.ReadAsAsync<LMGInfo>();
+                    Static.TraceInformation("HttpResponse: String={0}", reply.ToString());
+                    return reply;
                 }
             }
             catch (TaskCanceledException ex)
@@ -39,18 +39,18 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             return null;
         }
 
-        public async Task<CommandResult> CommandResultServiceAsync(CommandResult info)
+        public async Task<CommandResult> CommandResultServiceAsync(CommandResult result)
         {
             try
             {
-                HttpResponseMessage response = await _client.PostAsJsonAsync<CommandResult>("commandresult", info);
+                HttpResponseMessage response = await _client.PostAsJsonAsync<CommandResult>("commandresult", result);
 
                 Static.TraceInformation("HttpResponse: StatusCode={0}", response.StatusCode);
                 if (response.Content.Headers.ContentType?.MediaType == "application/json")
                 {
-                    CommandResult commands = await response.Content.ReadAsAsync<CommandResult>();
-                    Static.TraceInformation("HttpResponse: String={0}", commands.ToString());
-                    return commands;
+                    CommandResult reply = await response.Content.ReadAsAsync<CommandResult>();
+                    Static.TraceInformation("HttpResponse: String={0}", reply.ToString());
+                    return reply;
                 }
             }
             catch (TaskCanceledException ex)
