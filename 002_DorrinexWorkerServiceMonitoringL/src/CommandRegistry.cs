@@ -141,20 +141,17 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             }
             else
             {
-                var c = _commands[command.Name];
+                var callable = _commands[command.Name];
                 var parameters = command.Parameters;
                 try
                 {
-                    var m = c.Method;
-                    var v = c.Instance;
-
                     object[] args;
                     if (parameters == null || (parameters.Count == 1 && parameters[0].Length == 0))
                         args = new object[] { };
                     else
                         args = parameters.ToArray();
 
-                    result = m.Invoke(v, args).ToString();
+                    result = callable.Method.Invoke(callable.Instance, args).ToString();
 
                     if (!result.StartsWith("{") && !result.StartsWith("["))
                     {
