@@ -94,13 +94,13 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
             // The endpoint comes from the client configuration entry
             // "SelfMessageGatewayManagement". That entry must exist, or the factory constructor
             // throws, and that happens outside the try block.
-            var f = new ChannelFactory<IMessageGatewayManagement>("SelfMessageGatewayManagement");
+            var factory = new ChannelFactory<IMessageGatewayManagement>("SelfMessageGatewayManagement");
             bool success = false;
             IMessageGatewayManagement proxy = null;
             try
             {
                 InternalCommands.WriteRestartFile();
-                proxy = f.CreateChannel();
+                proxy = factory.CreateChannel();
                 proxy.Restart();
                 ((IClientChannel)proxy).Close();
                 success = true;
@@ -129,12 +129,12 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
         /// </summary>
         void Disable()
         {
-            var f = new ChannelFactory<IMessageGatewayManagement>("SelfMessageGatewayManagement");
+            var factory = new ChannelFactory<IMessageGatewayManagement>("SelfMessageGatewayManagement");
             bool success = false;
             IMessageGatewayManagement proxy = null;
             try
             {
-                proxy = f.CreateChannel();
+                proxy = factory.CreateChannel();
                 proxy.DisableWorkerServices();
                 ((IClientChannel)proxy).Close();
                 success = true;
@@ -160,12 +160,12 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
         /// </summary>
         void Enable()
         {
-            var f = new ChannelFactory<IMessageGatewayManagement>("SelfMessageGatewayManagement");
+            var factory = new ChannelFactory<IMessageGatewayManagement>("SelfMessageGatewayManagement");
             bool success = false;
             IMessageGatewayManagement proxy = null;
             try
             {
-                proxy = f.CreateChannel();
+                proxy = factory.CreateChannel();
                 proxy.EnableWorkerServices();
                 ((IClientChannel)proxy).Close();
                 success = true;
@@ -369,12 +369,12 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                     {
                         // Blocks synchronously on the upload task. Failures arrive wrapped in
                         // AggregateException and are caught below.
-                        var r = _fileTransfer.Upload(conf).Result;
-                        if (r != null)
+                        var statusCode = _fileTransfer.Upload(conf).Result;
+                        if (statusCode != null)
                         {
-                            Static.TraceInformation($"{this.GetType().Namespace} \"{command.Name}\" result: {r}");
+                            Static.TraceInformation($"{this.GetType().Namespace} \"{command.Name}\" result: {statusCode}");
 
-                            Console.WriteLine($"{this.GetType().Namespace} \"{command.Name}\" result: {r}");
+                            Console.WriteLine($"{this.GetType().Namespace} \"{command.Name}\" result: {statusCode}");
                         }
                     }
                     catch (Exception e)
@@ -460,12 +460,12 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                     conf.Type = file;
                     try
                     {
-                        var r = _fileTransfer.Upload(conf).Result;
-                        if (r != null)
+                        var statusCode = _fileTransfer.Upload(conf).Result;
+                        if (statusCode != null)
                         {
-                            Static.TraceInformation($"{this.GetType().Namespace} \"{command.Name}\" result: {r}");
+                            Static.TraceInformation($"{this.GetType().Namespace} \"{command.Name}\" result: {statusCode}");
 
-                            Console.WriteLine($"{this.GetType().Namespace} \"{command.Name}\" result: {r}");
+                            Console.WriteLine($"{this.GetType().Namespace} \"{command.Name}\" result: {statusCode}");
                         }
                     }
                     catch (Exception e)
