@@ -43,7 +43,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                     files = Directory.GetFiles(exeDirectory, descr[1]);
                     break;
                 case ConfigFileScope.FullNames:
-                    foreach (string file in descr.Skip(1).ToArray())
+                    foreach (string file in descr.Skip(1))
                     {
                         if (Path.IsPathRooted(file))
                         {
@@ -98,7 +98,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 Static.TraceInformation($"- {GetTraceInfoForFile(userConfig.FilePath)}");
             }
 
-            return files.ToArray();
+            return files;
         }
 
         private string GetTraceInfoForFile(string filePath)

@@ -24,7 +24,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
         {
             HttpContent content = config.Create();
 
-            var uri = $"upload?instanceId={config.InstanceId.ToString()}&type={config.Type}";
+            var uri = $"upload?instanceId={config.InstanceId}&type={config.Type}";
 
             try
             {

@@ -44,7 +44,7 @@ namespace Dorrinex.WorkerService.Monitoring.LMGMonitoring
                 _worker.StopWorker();
                 _worker = null;
             }
-            Console.WriteLine("Monitoring Shutdown", GetType().Name);
+            Console.WriteLine("Monitoring Shutdown");
         }
 
         private void TimerOnElapsed(object sender, System.Timers.ElapsedEventArgs elapsedEventArgs)
