@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using RConnect.Definitions.ResourceConnection;
+using SELBENOR.ServiceContract.PortalProcessing;
 
 namespace SELBENOR.ApplicationServer.PortalProcessing
 {
@@ -14,10 +15,10 @@ namespace SELBENOR.ApplicationServer.PortalProcessing
             // Case-sensitive match; any other or null text falls back to Dorrinex.
             switch (clientType)
             {
-                case "DORRINEX":
+                case WellKnownClientTypes.Dorrinex:
                     retval = RConnect.Definitions.ResourceConnection.ConnectionType.Dorrinex;
                     break;
-                case "Tsenit":
+                case WellKnownClientTypes.Tsenit:
                     retval = RConnect.Definitions.ResourceConnection.ConnectionType.Tsenit;
                     break;
             }
