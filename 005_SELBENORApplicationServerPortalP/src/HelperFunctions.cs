@@ -16,10 +16,10 @@ namespace SELBENOR.ApplicationServer.PortalProcessing
             switch (clientType)
             {
                 case WellKnownClientTypes.Dorrinex:
-                    retval = RConnect.Definitions.ResourceConnection.ConnectionType.Dorrinex;
+                    retval = ConnectionType.Dorrinex;
                     break;
                 case WellKnownClientTypes.Tsenit:
-                    retval = RConnect.Definitions.ResourceConnection.ConnectionType.Tsenit;
+                    retval = ConnectionType.Tsenit;
                     break;
             }
 
