@@ -77,7 +77,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
 
         private void WorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
         {
-            LMGClientProxy LMGClient = new LMGClientProxy(false);
+            LMGClientProxy lmgClient = new LMGClientProxy(false);
             RepetitionManager repetitionManager = RepetitionManager.Instance;
 
             // ImmediateIn is added before In by Initialize, so it is drained first on each pass.
@@ -88,7 +88,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                     return;
                 }
 
-                IEnumerable<MessageDescription> messageDescriptions = LMGClient.GetMessages(queueName, null, false);
+                IEnumerable<MessageDescription> messageDescriptions = lmgClient.GetMessages(queueName, null, false);
                 TraceWorker.Trace(TraceEventType.Verbose, String.Format("QueueWorker \"{0}\": {1} messages found for processing", queueName, messageDescriptions.Count()));
 
                 int number = 0;
@@ -142,7 +142,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                             {
                                 string diagTxt = "Verarbeitung wird zurückgestellt.";
                                 TraceWorker.Trace(TraceEventType.Information, message, diagTxt);
-                                LMGClient.WriteMessageLogEntry(queueName, message, LogVerbosity.Status, diagTxt);
+                                lmgClient.WriteMessageLogEntry(queueName, message, LogVerbosity.Status, diagTxt);
                                 break;
                             }
                             TraceMessages.Trace(TraceEventType.Information, message,
@@ -150,18 +150,18 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                             DateTime start = DateTime.Now;
                             // If the lock is not obtained, nothing is read or changed, and the
                             // message is picked up on a later pass.
-                            if (LMGClient.LockMessage(queueName, message))
+                            if (lmgClient.LockMessage(queueName, message))
                             {
                                 bool readDataFromMsg = false;
                                 MessageDescription messageDescript = null;
                                 // Large content is streamed to a temp file. The finally block
                                 // deletes that file even if the handler throws.
-                                if (LMGClient.HasLargeMessageContent(messageDescription))
+                                if (lmgClient.HasLargeMessageContent(messageDescription))
                                 {
                                     message.ContentFilePath = MessageHandlerTools.GetTempFileName("tmp");
                                     try
                                     {
-                                        if (LMGClient.ReadMessageToFile(queueName, message, ref messageDescript,
+                                        if (lmgClient.ReadMessageToFile(queueName, message, ref messageDescript,
                                                                         message.ContentFilePath))
                                         {
                                             message.Description = messageDescript;
@@ -177,7 +177,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                                 else
                                 {
                                     byte[] content = null;
-                                    if (LMGClient.ReadMessage(queueName, message, ref messageDescript, ref content))
+                                    if (lmgClient.ReadMessage(queueName, message, ref messageDescript, ref content))
                                     {
                                         message.Description = messageDescript;
                                         message.Content = content;
@@ -214,12 +214,12 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                                             }
                                         }
 
-                                        LMGClient.CreateLogEntry(queueName, message, LogVerbosity.Status,
+                                        lmgClient.CreateLogEntry(queueName, message, LogVerbosity.Status,
                                                                  MessageStatus.Successfull, messageHandler.GetType().Name,
                                                                  diagText.ToString());
                                         // The message is deleted only on success. Retry leaves it
                                         // in the queue for a later pass.
-                                        LMGClient.DeleteMessage(queueName, message);
+                                        lmgClient.DeleteMessage(queueName, message);
                                     }
                                     else if (message.HandlerResult == HandlerResultType.Retry)
                                     {
@@ -234,11 +234,11 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                                             logVerbosity = LogVerbosity.Diagnostic;
                                         }
 
-                                        LMGClient.CreateLogEntry(queueName, message, logVerbosity,
+                                        lmgClient.CreateLogEntry(queueName, message, logVerbosity,
                                                                  MessageStatus.Pending, messageHandler.GetType().Name,
                                                                  diagText.ToString());
                                         string text = "Processing finished with result: \"Retry\"";
-                                        LMGClient.WriteMessageLogEntry(queueName, message, LogVerbosity.Status, text);
+                                        lmgClient.WriteMessageLogEntry(queueName, message, LogVerbosity.Status, text);
                                     }
                                     else if (message.HandlerResult == HandlerResultType.Failed)
                                     {
@@ -256,17 +256,17 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                                             }
                                         }
 
-                                        LMGClient.CreateLogEntry(queueName, message, LogVerbosity.Diagnostic,
+                                        lmgClient.CreateLogEntry(queueName, message, LogVerbosity.Diagnostic,
                                                                  MessageStatus.Failed, messageHandler.GetType().Name,
                                                                  "QueueWorker: " + diagTextLog);
-                                        LogExceptions(LMGClient, queueName, message,
+                                        LogExceptions(lmgClient, queueName, message,
                                                       "Processing finished with result: \"Failed\" ");
                                         // Failed messages are moved out of the queue.
                                         // LogExceptions clears the exception list, so this second
                                         // call only logs the text.
-                                        if (!LMGClient.SwitchMessageFailedStatus(queueName, message))
+                                        if (!lmgClient.SwitchMessageFailedStatus(queueName, message))
                                         {
-                                            LogExceptions(LMGClient, queueName, message,
+                                            LogExceptions(lmgClient, queueName, message,
                                                           "Moving message to FailedIn failed");
                                         }
                                     }
@@ -280,12 +280,12 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                                                 QueueDiagnostic.GetExceptionText(message.Exceptions.First()));
                                         }
 
-                                        LMGClient.CreateLogEntry(queueName, message, LogVerbosity.Diagnostic,
+                                        lmgClient.CreateLogEntry(queueName, message, LogVerbosity.Diagnostic,
                                                                  MessageStatus.Failed, messageHandler.GetType().Name,
                                                                  "QueueWorker: " + diagTextLog);
-                                        LogExceptions(LMGClient, queueName, message,
+                                        LogExceptions(lmgClient, queueName, message,
                                                       "Processing finished with result: \"OutOfMemory\". Restarting Process... ");
-                                        LMGClient.CreateLogEntry(queueName, message, LogVerbosity.Status, MessageStatus.Pending, messageHandler.GetType().Name, "Neustart der Nachrichtenverarbeitung, um Speicher freizugeben.");
+                                        lmgClient.CreateLogEntry(queueName, message, LogVerbosity.Status, MessageStatus.Pending, messageHandler.GetType().Name, "Neustart der Nachrichtenverarbeitung, um Speicher freizugeben.");
                                         // The process restart is requested only after the message
                                         // is logged. The unlock below still runs before the pass
                                         // breaks off.
@@ -293,7 +293,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                                     }
                                 }
 
-                                LMGClient.UnlockMessage(queueName, message);
+                                lmgClient.UnlockMessage(queueName, message);
 
                                 // After OutOfMemory, no further handlers or messages are processed
                                 // in this pass.
@@ -332,7 +332,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                                                LMGClientConfiguration clientConfiguration)
         {
             // ReSharper disable UnusedVariable
-            LMGClientProxy LMGClient = new LMGClientProxy(false);
+            LMGClientProxy lmgClient = new LMGClientProxy(false);
             // ReSharper restore UnusedVariable
 
             foreach (IMessageHandlerInbound messageHandler in
