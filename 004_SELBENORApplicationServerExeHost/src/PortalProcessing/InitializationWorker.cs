@@ -186,7 +186,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                     // Up to four attempts with a 20 s pause after each of the first three
                     // exceptions, so at most about 60 s of waiting. A false return without an
                     // exception retries at once.
-                    for (int anstatt = 0; anstatt < 4 && !successful; anstatt++)
+                    for (int versuch = 0; versuch < 4 && !successful; versuch++)
                     {
                         try
                         {
@@ -194,15 +194,15 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                         }
                         catch (Exception ex)
                         {
-                            TraceInit.TraceException(ex, prueftext + string.Format(" (Versuch {0})", anstatt + 1));
+                            TraceInit.TraceException(ex, prueftext + string.Format(" (Versuch {0})", versuch + 1));
                             successful = false;
-                            if (anstatt < 3)
+                            if (versuch < 3)
                             {
                                 // wenn falsch, dann vor dem nächsten Versuch eine Pause
                                 Thread.Sleep(20 * 1000);
                             }
                         }
-                        TraceInit.Trace(successful ? TraceEventType.Verbose : TraceEventType.Warning, string.Format("{0}. Prüfung: {1} (Versuch {2})", prueftestep++, prueftext, anstatt + 1), string.Format("Ergebnis: {0}", successful));
+                        TraceInit.Trace(successful ? TraceEventType.Verbose : TraceEventType.Warning, string.Format("{0}. Prüfung: {1} (Versuch {2})", prueftestep++, prueftext, versuch + 1), string.Format("Ergebnis: {0}", successful));
                     }
                 }
                 #endregion

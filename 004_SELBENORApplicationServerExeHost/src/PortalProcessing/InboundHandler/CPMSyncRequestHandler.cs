@@ -39,7 +39,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
         {
             // Daten anreichern
             var metadaten = new CPMSyncMetadaten();
-            int? tmp;
+            int? normalMaxWorkerFails;
 
             try
             {
@@ -61,7 +61,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                 return;
             }
 
-            tmp = 0;
+            normalMaxWorkerFails = 0;
             var filename = Path.GetTempFileName();
             // Only Sync and VersionChange payloads are zipped. All other flags are stored as raw
             // bytes.
@@ -88,11 +88,12 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                 File.WriteAllBytes(filename, message.Content);
             }
 
-            // A full sync gets a 24-hour processing limit (24 * 60 = 1440 minutes). tmp keeps the
-            // current worker-fail limit so it can be restored afterwards.
+            // A full sync gets a 24-hour processing limit (24 * 60 = 1440 minutes).
+            // normalMaxWorkerFails keeps the current worker-fail limit so it can be restored
+            // afterwards.
             if (message.Description.MessageType == @"CpmSyncRequest")
             {
-                tmp = Program.MaxWorkerFails;
+                normalMaxWorkerFails = Program.MaxWorkerFails;
                 Program.SetMaxProcessingTime(24 * 60); //min
             }
 
@@ -104,10 +105,10 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
             finally
             {
                 MessageHandlerTools.DeleteTempFile(filename);
-                // tmp is 0 for every other type, so the limit is written back only after a
-                // CpmSyncRequest.
-                if (tmp != null && tmp != 0)
-                    Program.MaxWorkerFails = (int)tmp;
+                // normalMaxWorkerFails is 0 for every other type, so the limit is written back only
+                // after a CpmSyncRequest.
+                if (normalMaxWorkerFails != null && normalMaxWorkerFails != 0)
+                    Program.MaxWorkerFails = (int)normalMaxWorkerFails;
             }
         }
 
