@@ -28,9 +28,9 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
             {
                 metadaten = new PayrollMetadaten();
 
-                string reader = message.Description.UserDataXml;
+                string userData = message.Description.UserDataXml;
                 XDocument userDataXml;
-                using (StringReader stringReader = new StringReader(reader))
+                using (StringReader stringReader = new StringReader(userData))
                 {
                     userDataXml = XDocument.Load(stringReader);
                 }

@@ -85,11 +85,11 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                                 }
 
                                 // Serialisiere die MailExchangeMessage und füge die Aktuelle Messages-Datei dem Zip Hinzu
-                                var msgppArray = new MailExchange() { message = new MailExchangeMessage[] { msg } };
+                                var singleMessageExchange = new MailExchange() { message = new MailExchangeMessage[] { msg } };
                                 using (var ms = new MemoryStream())
                                 {
-                                    Traces.Default.TraceInformation("MailExchangeMessageHandler: SerializeMessageObject Id={0}", msgppArray.message[0].id);
-                                    SerializeMessageObject(msgppArray, ms);
+                                    Traces.Default.TraceInformation("MailExchangeMessageHandler: SerializeMessageObject Id={0}", singleMessageExchange.message[0].id);
+                                    SerializeMessageObject(singleMessageExchange, ms);
                                     ms.Seek(0, SeekOrigin.Begin);
                                     // The entry reads the memory stream during Save, so the save
                                     // must happen inside this using block.

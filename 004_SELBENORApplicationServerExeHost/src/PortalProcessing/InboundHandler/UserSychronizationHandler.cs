@@ -55,14 +55,14 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                     int totNotDeletedOrganizations = 0;
                     userList = new List<PortalBenutzerSynchronisationMetadaten>();
 
-                    foreach (XElement xUser in xml.Root.Elements("organization"))
+                    foreach (XElement xOrganization in xml.Root.Elements("organization"))
                     {
-                        System.Guid organizationId = System.Guid.Parse(xUser.Attribute("id").Value);
+                        System.Guid organizationId = System.Guid.Parse(xOrganization.Attribute("id").Value);
                         // SyncMode bits: 1 = snapshot, 2 = hidden (deleted). A hidden snapshot
                         // organization gets 3.
-                        int syncMode = xUser.Attribute("mode") != null && xUser.Attribute("mode").Value.ToLower() == "snapshot" ? 1 : 0;
+                        int syncMode = xOrganization.Attribute("mode") != null && xOrganization.Attribute("mode").Value.ToLower() == "snapshot" ? 1 : 0;
 
-                        if (xUser.Attribute("hidden") != null && xUser.Attribute("hidden").Value.ToLower() == "true")
+                        if (xOrganization.Attribute("hidden") != null && xOrganization.Attribute("hidden").Value.ToLower() == "true")
                         {
                             syncMode |= 2; // isDeleted
                         }
@@ -71,12 +71,12 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                             totNotDeletedOrganizations = totNotDeletedOrganizations + 1;
                         }
 
-                        if (xUser.Attribute("databasekey") != null && string.IsNullOrEmpty(xUser.Attribute("databasekey").Value) == false)
+                        if (xOrganization.Attribute("databasekey") != null && string.IsNullOrEmpty(xOrganization.Attribute("databasekey").Value) == false)
                         {
-                            defaultDatabasekey = xUser.Attribute("databasekey").Value;
+                            defaultDatabasekey = xOrganization.Attribute("databasekey").Value;
                         }
 
-                        var users = xUser.Elements("user");
+                        var users = xOrganization.Elements("user");
                         foreach (XElement xLogin in users)
                         {
                             // A missing operation attribute throws NullReferenceException here
