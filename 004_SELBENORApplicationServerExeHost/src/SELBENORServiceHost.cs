@@ -248,7 +248,7 @@ namespace SELBENOR.ApplicationServer.ExeHost
                     // closed twice.
                     StopAllServices();
                 }
-                exitCode = 10;
+                exitCode = (int)Program.KnownExitCode.ControlledInternalShutDown;
             }
             catch (TimeoutException timeoutEx)
             {
@@ -420,7 +420,7 @@ namespace SELBENOR.ApplicationServer.ExeHost
                 Program.StopWorker();
 
                 // Exit code 11 marks a shutdown by close request, as opposed to 10 from Run.
-                System.Environment.Exit(11);
+                System.Environment.Exit((int)Program.KnownExitCode.ControlledExternalShutDown);
             }
         }
     }

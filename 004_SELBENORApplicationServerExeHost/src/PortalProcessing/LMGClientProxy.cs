@@ -164,7 +164,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
                         info += $"Exception: {me.GetType().Name}\n{me.Message}\n{me.StackTrace}\n";
                 }
                 result = _lmgClient.SetMessageStatus(queueName, message.MessageId, 
-                    2, info);
+                    (int)Dorrinex.Service.MessageGateway.Contract.MessageStatus.Failed, info);
             }
             catch (Exception e)
             {
