@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
-using System.IdentityModel.Selectors;
 using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -131,7 +130,7 @@ namespace SELBENOR.ApplicationServer.ExeHost
                             // Custom validation only takes effect together with the Basic
                             // transport security set on the binding below.
                             serviceHost.Credentials.UserNameAuthentication.UserNamePasswordValidationMode = System.ServiceModel.Security.UserNamePasswordValidationMode.Custom;
-                            serviceHost.Credentials.UserNameAuthentication.CustomUserNamePasswordValidator = new SELBENORPwdValidator() as UserNamePasswordValidator;
+                            serviceHost.Credentials.UserNameAuthentication.CustomUserNamePasswordValidator = new SELBENORPwdValidator();
                         }
 
                         // create WebHttpBehavior
