@@ -49,7 +49,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                 return;
             }
 
-            string filename = Path.GetTempFileName(); ;
+            string filename = Path.GetTempFileName();
             // WriteTempFile may change filename through ref, so the processing call and the delete
             // use the returned name.
             if (MessageHandlerTools.WriteTempFile(message, ref filename))

@@ -71,7 +71,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                         {
                             SerializeAppointment(filename, messageAppointment);
 
-                            string dorrinexPortalUrl = $"dorrinex-portal://{"Appointment"}?operation={messageAppointment.operation}?nid={messageAppointment.id}";
+                            string dorrinexPortalUrl = $"dorrinex-portal://Appointment?operation={messageAppointment.operation}?nid={messageAppointment.id}";
                             Traces.Default.Trace(TraceEventType.Information, TraceMessage.Build("CalendarMessageHandler", $"CreateAppointment: Uri={dorrinexPortalUrl}\n"));
 
                             var metadaten = new PortalTerminMetadaten

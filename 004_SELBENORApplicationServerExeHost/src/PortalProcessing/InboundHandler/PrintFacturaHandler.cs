@@ -45,7 +45,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                 return;
             }
 
-            string filename = Path.GetTempFileName(); ;
+            string filename = Path.GetTempFileName();
             // WriteTempFile may replace filename through ref; processing receives the name it
             // returns.
             if (MessageHandlerTools.WriteTempFile(message, ref filename))
