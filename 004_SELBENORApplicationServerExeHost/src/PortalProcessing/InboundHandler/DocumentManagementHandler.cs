@@ -92,9 +92,9 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
         {
             var metadaten = new BelegstapelMetadaten();
             
-            if (dataSet.Tables.Contains("Table"))
+            if (dataSet.Tables.Contains(WellKnownDocumentStack_Tables.StackDataTable))
             {
-                var dTable = dataSet.Tables["Table"];
+                var dTable = dataSet.Tables[WellKnownDocumentStack_Tables.StackDataTable];
                 // Exactly one row is required. Zero or several rows are dumped to the trace, and
                 // no field is read.
                 if (dTable.Rows.Count == 1)
@@ -147,7 +147,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                 }
                 else
                 {
-                    TraceWorker.Trace(TraceEventType.Information, GetType().Name, "DataTable <{0}>: RowCount={1}", "Table", dTable.Rows.Count);
+                    TraceWorker.Trace(TraceEventType.Information, GetType().Name, "DataTable <{0}>: RowCount={1}", WellKnownDocumentStack_Tables.StackDataTable, dTable.Rows.Count);
                     foreach (DataColumn column in dTable.Columns)
                     {
                         TraceWorker.Trace(TraceEventType.Information, GetType().Name, "Col: {0}, {1}\n", column.ColumnName, column.DataType);
@@ -166,12 +166,12 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
             }
             else
             {
-                TraceWorker.Trace( TraceEventType.Information, GetType().Name, "DataTable <{0}>: not found in DataSet", "Table");
+                TraceWorker.Trace( TraceEventType.Information, GetType().Name, "DataTable <{0}>: not found in DataSet", WellKnownDocumentStack_Tables.StackDataTable);
             }
 
-            if (dataSet.Tables.Contains("Table1"))
+            if (dataSet.Tables.Contains(WellKnownDocumentStack_Tables.DocumentDataTable))
             {
-                var dTable = dataSet.Tables["Table1"];
+                var dTable = dataSet.Tables[WellKnownDocumentStack_Tables.DocumentDataTable];
                 // Only the first row is used when there are several.
                 if (dTable.Rows.Count >= 1)
                 {
@@ -192,12 +192,12 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                 }
                 else
                 {
-                    TraceWorker.Trace(TraceEventType.Information, GetType().Name, "DataTable <{0}>: RowCount={1}", "Table1", dTable.Rows.Count);
+                    TraceWorker.Trace(TraceEventType.Information, GetType().Name, "DataTable <{0}>: RowCount={1}", WellKnownDocumentStack_Tables.DocumentDataTable, dTable.Rows.Count);
                 }
             }
             else
             {
-                TraceWorker.Trace(TraceEventType.Information, GetType().Name, "DataTable <{0}>: not found in DataSet", "Table1");
+                TraceWorker.Trace(TraceEventType.Information, GetType().Name, "DataTable <{0}>: not found in DataSet", WellKnownDocumentStack_Tables.DocumentDataTable);
             }
 
             return metadaten;
