@@ -421,7 +421,7 @@ namespace SELBENOR.ApplicationServer.ExeHost
             ControlledOutOfMemoryShutDown = 12,
             InitializationFailed = 70,
             WorkerFailsExeeded = 71
-        } ;
+        }
         #endregion
     }
 }

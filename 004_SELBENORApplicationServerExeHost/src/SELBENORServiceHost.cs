@@ -48,9 +48,9 @@ namespace SELBENOR.ApplicationServer.ExeHost
         {
             int exitCode = 0;
 
-                // The subscription is made before any host opens so a close request that arrives
-                // during setup still sets _stopRequested and stops the loop.
-                ExecuteActionNotifier.ExecuteAction += new EventHandler<EventArgs<string>>(ExecuteActionNotifier_ExecuteAction);
+            // The subscription is made before any host opens so a close request that arrives
+            // during setup still sets _stopRequested and stops the loop.
+            ExecuteActionNotifier.ExecuteAction += new EventHandler<EventArgs<string>>(ExecuteActionNotifier_ExecuteAction);
             try
             {
                 List<ServiceDescription> serviceDescriptions = ResolveServices();

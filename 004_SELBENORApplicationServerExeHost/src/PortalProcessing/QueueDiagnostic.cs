@@ -8,59 +8,59 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing
     /// <summary>
     /// Class for tracing framework specific stuff.
     /// </summary>
-        internal static class QueueDiagnostic
+    internal static class QueueDiagnostic
+    {
+        /// <summary>
+        /// Builds multi-line detail text for a trace. Null input yields an empty string.
+        /// </summary>
+        public static string GetExceptionText(Exception e)
         {
-            /// <summary>
-            /// Builds multi-line detail text for a trace. Null input yields an empty string.
-            /// </summary>
-            public static string GetExceptionText(Exception e)
+            string detail = "";
+            if (e != null)
             {
-                string detail = "";
-                if (e != null)
+                if (e is LMGException)
                 {
-                    if (e is LMGException)
-                    {
-                        LMGException lex = (LMGException)e;
-                        // This formats the InnerException object itself, not a type name, so the
-                        // output differs from the Exception: line LMGClientProxy builds.
-                        detail += string.Format("Exception: {0}\n{1}\n{2}\n", lex.InnerException, lex.InnerMessage, lex.InnerStackTrace);
-                    }
-                    else if (e is SELBENORRepairableMessageException)
-                    {
-                        SELBENORRepairableMessageException lex = (SELBENORRepairableMessageException)e;
+                    LMGException lex = (LMGException)e;
+                    // This formats the InnerException object itself, not a type name, so the
+                    // output differs from the Exception: line LMGClientProxy builds.
+                    detail += string.Format("Exception: {0}\n{1}\n{2}\n", lex.InnerException, lex.InnerMessage, lex.InnerStackTrace);
+                }
+                else if (e is SELBENORRepairableMessageException)
+                {
+                    SELBENORRepairableMessageException lex = (SELBENORRepairableMessageException)e;
 
-                        // A repairable exception with an inner cause reports only the inner one.
-                        // Its own message is shown only when there is no inner exception.
-                        if (lex.InnerException != null)
-                            detail += string.Format("InnerException: {0}\n{1}\n{2}\n", lex.InnerException.GetType().Name, lex.InnerException.Message, lex.InnerException.StackTrace);
-                        else
-                            detail += string.Format("SELBENORRepairableMessageException\n{0}\n{1}\n", lex.Message, lex.StackTrace);
-                    }
-                    else if (e is System.ServiceModel.FaultException<SELBENORServiceFault>)
-                    {
-                        System.ServiceModel.FaultException<SELBENORServiceFault> fe = (System.ServiceModel.FaultException<SELBENORServiceFault>)e;
+                    // A repairable exception with an inner cause reports only the inner one.
+                    // Its own message is shown only when there is no inner exception.
+                    if (lex.InnerException != null)
+                        detail += string.Format("InnerException: {0}\n{1}\n{2}\n", lex.InnerException.GetType().Name, lex.InnerException.Message, lex.InnerException.StackTrace);
+                    else
+                        detail += string.Format("SELBENORRepairableMessageException\n{0}\n{1}\n", lex.Message, lex.StackTrace);
+                }
+                else if (e is System.ServiceModel.FaultException<SELBENORServiceFault>)
+                {
+                    System.ServiceModel.FaultException<SELBENORServiceFault> fe = (System.ServiceModel.FaultException<SELBENORServiceFault>)e;
 
-                        // A fault's Detail carries the service-side message and stack, which are
-                        // more useful than the local fault's. Without a Detail, it falls back to
-                        // the generic format.
-                        if (fe.Detail != null)
-                            detail += string.Format("Exception: {0}\n{1}\n{2}\n", fe.GetType().Name, fe.Detail.Message, fe.Detail.StackTrace);
-                        else
-                        {
-                            detail += string.Format("Exception: {0}\n{1}\n{2}\n", e.GetType().Name, e.Message, e.StackTrace);
-                            if (e.InnerException != null)
-                                detail += string.Format("InnerException: {0}\n{1}\n{2}\n", e.InnerException.GetType().Name, e.InnerException.Message, e.InnerException.StackTrace);
-                        }
-                    }
+                    // A fault's Detail carries the service-side message and stack, which are
+                    // more useful than the local fault's. Without a Detail, it falls back to
+                    // the generic format.
+                    if (fe.Detail != null)
+                        detail += string.Format("Exception: {0}\n{1}\n{2}\n", fe.GetType().Name, fe.Detail.Message, fe.Detail.StackTrace);
                     else
                     {
                         detail += string.Format("Exception: {0}\n{1}\n{2}\n", e.GetType().Name, e.Message, e.StackTrace);
                         if (e.InnerException != null)
                             detail += string.Format("InnerException: {0}\n{1}\n{2}\n", e.InnerException.GetType().Name, e.InnerException.Message, e.InnerException.StackTrace);
                     }
+                }
+                else
+                {
+                    detail += string.Format("Exception: {0}\n{1}\n{2}\n", e.GetType().Name, e.Message, e.StackTrace);
+                    if (e.InnerException != null)
+                        detail += string.Format("InnerException: {0}\n{1}\n{2}\n", e.InnerException.GetType().Name, e.InnerException.Message, e.InnerException.StackTrace);
+                }
             }
-                return detail;
-            }
+            return detail;
+        }
 
         /// <summary>
         /// Class that encapsulates a trace message.

@@ -67,7 +67,7 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
                         metadaten.Steuernummer = uData.Root.Element("Steuernummer")?.Value;
                     }
                 }
-}
+            }
             catch (Exception e)
             {
                 // Tracing and returning leaves HandlerResult untouched, so the message is not

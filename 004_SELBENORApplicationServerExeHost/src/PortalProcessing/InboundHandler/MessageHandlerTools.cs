@@ -135,21 +135,21 @@ namespace SELBENOR.ApplicationServer.ExeHost.PortalProcessing.InboundHandler
         }
 
         public static bool DeleteTempFile(String filename)
-                {
+        {
             bool result = false;
-                    try
-                    {
+            try
+            {
                 // A missing or empty name counts as success.
                 if (!string.IsNullOrEmpty(filename) && File.Exists(filename))
-                        {
-                            File.Delete(filename);
-                        }
-                        result = true;
-                    }
+                {
+                    File.Delete(filename);
+                }
+                result = true;
+            }
             catch (Exception ex)
-                    {
+            {
                 TraceWorker.Trace(TraceEventType.Warning, "DeleteTempFile", "Temporäre Datei \"{0}\" konnte nicht gelöscht werden: {1} {2}", filename, ex.GetType().Name, ex.Message);
-                    }
+            }
             return result;
         }
     }
