@@ -295,12 +295,9 @@ namespace Dorrinex.App.Portal.LmgImportExport
                     // with the real state.
                     if (!this._bo.AreWorkerServicesEnabled()) {
                         this._bo.EnableWorkerServices();
-                        this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
-                        this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
-                    } else {
-                        this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
-                        this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
                     }
+                    this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
+                    this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
                 } catch (Exception ex) {
                     ex.ShowMessageBox();
                 }
@@ -322,12 +319,9 @@ namespace Dorrinex.App.Portal.LmgImportExport
                     // disabled, no call is made and only the buttons are re-synced.
                     if (this._bo.AreWorkerServicesEnabled()) {
                         this._bo.DisableWorkerServices();
-                        this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
-                        this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
-                    } else {
-                        this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
-                        this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
                     }
+                    this.barButtonItemDisableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
+                    this.barButtonItemEnableWorker.Visibility = DevExpress.XtraBars.BarItemVisibility.Always;
                 } catch (Exception ex) {
                     ex.ShowMessageBox();
                 }
